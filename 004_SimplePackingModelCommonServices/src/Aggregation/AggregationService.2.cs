@@ -1,3 +1,4 @@
+extern alias LinqAsync;
 using FluentResults;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
@@ -11,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using LinqAsync::System.Linq;
 
 namespace SimplePacking.Model.Common.Services.Aggregation;
 
@@ -157,6 +159,41 @@ internal partial class AggregationService : IAggregationService
     }
 
     /// <summary>
+    /// Throws when the file lacks a table or column of the statistics model; a file made before
+    /// OrderCode existed is upgraded by the order-code migration first.
+    /// </summary>
+    private static async Task EnsureStatisticsSchemaCompatibleAsync(string sourceConnectionString, CancellationToken cancellationToken)
+    {
+        using (var dataContext = new StatisticsDataContext(sourceConnectionString))
+        {
+            var connection = dataContext.Database.GetDbConnection();
+            await connection.OpenAsync(cancellationToken);
+            foreach (var entityType in new[] { typeof(AggregationPallet), typeof(AggregationBox), typeof(AggregationPortion) }.Select(dataContext.Model.FindEntityType))
+            {
+                using var command = connection.CreateCommand();
+                command.CommandText = "SELECT name FROM pragma_table_info(@table)";
+                var parameter = command.CreateParameter();
+                parameter.ParameterName = "@table";
+                parameter.Value = entityType.GetTableName();
+                command.Parameters.Add(parameter);
+                var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                using (var reader = await command.ExecuteReaderAsync(cancellationToken))
+                    while (await reader.ReadAsync(cancellationToken))
+                        columns.Add(reader.GetString(0));
+
+                var missing = entityType.GetProperties().Select(p => p.GetColumnName())
+                    .Where(c => !columns.Contains(c) && !(columns.Count > 0 && c == nameof(AggregationPortion.OrderCode)))
+                    .ToList();
+                if (missing.Count > 0)
+                    throw new InvalidOperationException($"Incompatible statistics file: {entityType.GetTableName()} lacks {string.Join(", ", missing)}");
+            }
+
+            if (await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync(dataContext, cancellationToken))
+                await AggregationPortionsOrderCodeSchema.MigrateAsync(dataContext, cancellationToken);
+        }
+    }
+
+    /// <summary>
     /// Deletes every portion whose TP is null or consists only of spaces, tabs, CR or LF, then any
     /// box left without portions, then any pallet left without boxes. Returns the three deleted-row
     /// counts.
@@ -239,9 +276,9 @@ internal partial class AggregationService : IAggregationService
         {
             return new UnclosedAggregationInfo
             {
-                UnclosedPalletsCount = await dataContext.AggregationPallets
+                UnclosedPalletsCount = await dataContext.AggregationPallets.AsQueryable()
                     .CountAsync( p => ! p.IsClosed, cancellationToken),
-                UnclosedBoxesCount = await dataContext.AggregationBoxes
+                UnclosedBoxesCount = await dataContext.AggregationBoxes.AsQueryable()
                     .CountAsync( b => ! b.IsClosed, cancellationToken),
             };
         }

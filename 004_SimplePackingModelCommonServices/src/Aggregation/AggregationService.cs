@@ -519,5 +519,25 @@ namespace SimplePacking.Model.Common.Services.Aggregation
 
             await DeletePortionsByIdsAsync(new[] { portion.AggregationPortionId }, null, cancellationToken);
         }
+
+        /// <summary>
+        /// Deletes the portions with these ids, querying them in batches. Without a session a
+        /// context of its own is opened and disposed here; with one, its context is used.
+        /// </summary>
+        internal async Task DeletePortionsByIdsAsync(IReadOnlyCollection<int> portionIds, IAggregationDbSession session, CancellationToken cancellationToken)
+        {
+            using (var ownSession = session == null ? new AggregationDbSession(_applicationData) : null)
+            {
+                var dataContext = (session ?? ownSession).Context;
+                foreach (var batch in portionIds.Select((id, index) => (id, index)).GroupBy(x => x.index / PortionIdQueryBatchSize, x => x.id))
+                {
+                    var ids = batch.ToList();
+                    dataContext.AggregationPortions.RemoveRange(
+                        await dataContext.AggregationPortions.Where(p => ids.Contains(p.AggregationPortionId)).ToListAsync(cancellationToken));
+                }
+
+                await dataContext.SaveChangesAsync(cancellationToken);
+            }
+        }
     }
 }

@@ -1,0 +1,61 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using SimplePacking.Model.Common.Services.Aggregation;
+using SimplePacking.Model.Common.Services.ApplicationData;
+using SimplePacking.Model.Common.Services.Config;
+using SimplePacking.Model.Common.Services.ForProject;
+using SimplePacking.Model.Common.Services.HonestSign;
+using SimplePacking.Model.Common.Services.HonestSign.DataContexts;
+using SimplePacking.Model.Common.Services.HonestSign.DeviceBalances;
+using SimplePacking.Model.Common.Services.Logging;
+using SimplePacking.Model.Common.Services.Metrics;
+using SimplePacking.Model.Common.Services.ProductionDate;
+using SimplePacking.Model.Common.Services.ProductionTasks;
+using SimplePacking.Model.Common.Services.Settings;
+
+namespace SimplePacking.Model.Common.Services
+{
+    public static class CommonServicesRegistration
+    {
+        /// <summary>
+        /// Registers this part's services; the metrics come with AddSpMetrics.
+        /// </summary>
+        public static IServiceCollection AddCommonServices(this IServiceCollection services)
+        {
+            services.AddSingleton<IApplicationData, ApplicationData.ApplicationData>();
+            services.AddSingleton<IConfigFileProvider, ConfigFileProvider>();
+            services.AddSingleton<ISettingsService, SettingsService>();
+            services.AddSingleton<ICurrentProjectService, CurrentProjectService>();
+            services.AddSingleton<IActiveProductionTaskContext, ActiveProductionTaskContext>();
+            services.AddSingleton<IProductionDateProvider, ProductionDateProvider>();
+            services.AddSingleton<IMarkingCodesService, MarkingCodesService>();
+            services.AddSingleton<IAggregationService, AggregationService>();
+            services.AddSingleton<IDeviceMarkingCodesBalanceService, DeviceMarkingCodesBalanceService>();
+            services.AddSingleton<IVersionInfoMetricsExporterService, VersionInfoMetricsExporterService>();
+            services.AddSingleton<Bs.Logs.ILogger>(_ => new BsLogToNLogAdapter(NLog.LogManager.GetLogger("Bs.Logs")));
+            return services;
+        }
+
+        /// <summary>
+        /// Creates both databases when absent and upgrades an older statistics database to order
+        /// codes.
+        /// </summary>
+        public static async Task InitializeDatabasesAsync(IApplicationData applicationData, CancellationToken cancellationToken)
+        {
+            using (var honestSignDataContext = new HonestSignDataContext(applicationData))
+            {
+                await honestSignDataContext.Database.EnsureCreatedAsync(cancellationToken);
+            }
+
+            using (var statisticsDataContext = new StatisticsDataContext(applicationData))
+            {
+                await statisticsDataContext.Database.EnsureCreatedAsync(cancellationToken);
+                if (await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync(statisticsDataContext, cancellationToken))
+                {
+                    await AggregationPortionsOrderCodeSchema.MigrateAsync(statisticsDataContext, cancellationToken);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using SimplePacking.Model.Common.Services.ApplicationData;
+
+namespace SimplePacking.Model.Common.Services.HonestSign
+{
+    /// <summary>
+    /// The local store of marking codes and the per-GTIN pointer to the last printed code.
+    /// </summary>
+    public interface IMarkingCodesService
+    {
+        Task<int?> TryGetBulkIssueOrderIdByCodeAsync(string code, CancellationToken cancellationToken);
+        Task UpdateProductionDateForCodeIfEmptyAsync(string code, DateTime productionDate, CancellationToken cancellationToken);
+        Task UpdateLastPrintedMcCodeForGtinAsync(string code, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Moves the GTIN's pointer back to the code before it. Changes are only tracked on the
+        /// given context; the caller saves them.
+        /// </summary>
+        Task UpdateLastPrintedMcCodeToPrevForGtinAsync(StatisticsDataContext dataContext, string gtin, CancellationToken cancellationToken);
+    }
+}

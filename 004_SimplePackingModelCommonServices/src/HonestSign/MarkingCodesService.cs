@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using SimplePacking.Model.Common.Services.ApplicationData;
+using SimplePacking.Model.Common.Services.HonestSign.DataContexts;
+using SimplePacking.Model.Common.Services.HonestSign.Models;
+
+namespace SimplePacking.Model.Common.Services.HonestSign
+{
+    internal class MarkingCodesService : IMarkingCodesService
+    {
+        private readonly IApplicationData _applicationData;
+
+        public MarkingCodesService(IApplicationData applicationData)
+        {
+            _applicationData = applicationData;
+        }
+
+        public async Task<int?> TryGetBulkIssueOrderIdByCodeAsync(string code, CancellationToken cancellationToken)
+        {
+            using var dataContext = new HonestSignDataContext(_applicationData);
+            return await dataContext.Codes.AsNoTracking()
+                .Where(c => c.Value == code)
+                .Select(c => c.BulkIssueOrderId)
+                .FirstOrDefaultAsync(cancellationToken);
+        }
+
+        public async Task UpdateProductionDateForCodeIfEmptyAsync(string code, DateTime productionDate, CancellationToken cancellationToken)
+        {
+            using var dataContext = new HonestSignDataContext(_applicationData);
+            var stored = await dataContext.Codes.FirstOrDefaultAsync(c => c.Value == code && c.ProductionDate == null, cancellationToken);
+            if (stored == null)
+                return;
+
+            stored.ProductionDate = productionDate;
+            await dataContext.SaveChangesAsync(cancellationToken);
+        }
+
+        /// <summary>
+        /// The GTIN is the one the code carries after its "01" application identifier.
+        /// </summary>
+        public async Task UpdateLastPrintedMcCodeForGtinAsync(string code, CancellationToken cancellationToken)
+        {
+            if (code == null || code.Length < 16 || !code.StartsWith("01", StringComparison.Ordinal))
+                return;
+
+            using var dataContext = new StatisticsDataContext(_applicationData);
+            var gtin = code.Substring(2, 14);
+            var pointer = await dataContext.LastPrintedMarkingCodes.FirstOrDefaultAsync(p => p.Gtin == gtin, cancellationToken);
+            if (pointer == null)
+                dataContext.LastPrintedMarkingCodes.Add(new LastPrintedMarkingCode { Gtin = gtin, Code = code });
+            else
+                pointer.Code = code;
+            await dataContext.SaveChangesAsync(cancellationToken);
+        }
+
+        public async Task UpdateLastPrintedMcCodeToPrevForGtinAsync(StatisticsDataContext dataContext, string gtin, CancellationToken cancellationToken)
+        {
+            var pointer = await dataContext.LastPrintedMarkingCodes.FirstOrDefaultAsync(p => p.Gtin == gtin, cancellationToken);
+            if (pointer == null)
+                return;
+
+            // The code before the pointer in the store's order; none left clears the pointer.
+            using var honestSignDataContext = new HonestSignDataContext(_applicationData);
+            var currentId = await honestSignDataContext.Codes.Where(c => c.Value == pointer.Code).Select(c => (int?)c.CodeId).FirstOrDefaultAsync(cancellationToken);
+            var previous = currentId == null ? null : await honestSignDataContext.Codes.AsNoTracking()
+                .Where(c => c.Gtin == gtin && c.CodeId < currentId)
+                .OrderByDescending(c => c.CodeId)
+                .Select(c => c.Value)
+                .FirstOrDefaultAsync(cancellationToken);
+            if (previous == null)
+                dataContext.LastPrintedMarkingCodes.Remove(pointer);
+            else
+                pointer.Code = previous;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+namespace SimplePacking.Model.Common.Services.HonestSign.Models
+{
+    /// <summary>
+    /// Status of an issue order, stored with the order.
+    /// </summary>
+    public class OrderStatus
+    {
+        public string ApiName { get; set; }
+        public bool IsClosed { get; set; }
+        public bool IsError { get; set; }
+    }
+
+    public class OrderStatuses
+    {
+        public static OrderStatuses Instance { get; } = new OrderStatuses();
+
+        public OrderStatus CreatedStatus { get; } = new OrderStatus { ApiName = "CREATED" };
+        public OrderStatus ClosedStatus { get; } = new OrderStatus { ApiName = "CLOSED", IsClosed = true };
+        public OrderStatus ErrorStatus { get; } = new OrderStatus { ApiName = "ERROR", IsError = true };
+    }
+
+    /// <summary>
+    /// The last code printed for a GTIN, kept in the statistics database.
+    /// </summary>
+    public class LastPrintedMarkingCode
+    {
+        [System.ComponentModel.DataAnnotations.Key]
+        public string Gtin { get; set; }
+        public string Code { get; set; }
+    }
+}

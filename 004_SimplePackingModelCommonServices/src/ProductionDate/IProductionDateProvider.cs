@@ -1,0 +1,10 @@
+using System;
+using FluentResults;
+
+namespace SimplePacking.Model.Common.Services.ProductionDate
+{
+    public interface IProductionDateProvider
+    {
+        Result<DateTime> GetProductionDate(global::Common.Project project);
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using Microsoft.Extensions.DependencyInjection;
+using SimplePacking.Model.Common.Services;
+using SimplePacking.Model.Common.Services.ApplicationData;
+
+namespace SimplePacking.Tests
+{
+    /// <summary>
+    /// The program's own registrations over a fresh application folder of this test.
+    /// </summary>
+    internal sealed class TestHost : IDisposable
+    {
+        public TestHost(Action<IServiceCollection> configure = null)
+        {
+            Directory = Path.Combine(Path.GetTempPath(), "sp-tests", Guid.NewGuid().ToString("N"));
+            var services = new ServiceCollection().AddLogging().AddCommonServices();
+            services.AddSingleton<IApplicationData>(new ApplicationData(Directory));
+            configure?.Invoke(services);
+            Services = services.BuildServiceProvider();
+            ApplicationData = Services.GetRequiredService<IApplicationData>();
+            CommonServicesRegistration.InitializeDatabasesAsync(ApplicationData, default).GetAwaiter().GetResult();
+        }
+
+        public string Directory { get; }
+        public ServiceProvider Services { get; }
+        public IApplicationData ApplicationData { get; }
+
+        public T Get<T>() => Services.GetRequiredService<T>();
+
+        public void Dispose() => Services.Dispose();
+    }
+}
