@@ -4,6 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 using SimplePacking.Model.Common.Services.Aggregation;
 using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.Common.Services.Config;
+using SimplePacking.Model.Common.Services.DataPackage;
+using SimplePacking.Model.Common.Services.Font;
 using SimplePacking.Model.Common.Services.ForProject;
 using SimplePacking.Model.Common.Services.HonestSign;
 using SimplePacking.Model.Common.Services.HonestSign.DataContexts;
@@ -13,6 +15,7 @@ using SimplePacking.Model.Common.Services.Metrics;
 using SimplePacking.Model.Common.Services.ProductionDate;
 using SimplePacking.Model.Common.Services.ProductionTasks;
 using SimplePacking.Model.Common.Services.Settings;
+using SimplePacking.Model.Common.Services.Signing;
 
 namespace SimplePacking.Model.Common.Services
 {
@@ -33,6 +36,9 @@ namespace SimplePacking.Model.Common.Services
             services.AddSingleton<IAggregationService, AggregationService>();
             services.AddSingleton<IDeviceMarkingCodesBalanceService, DeviceMarkingCodesBalanceService>();
             services.AddSingleton<IVersionInfoMetricsExporterService, VersionInfoMetricsExporterService>();
+            services.AddSingleton<IDataPackageService, DataPackageService>();
+            services.AddSingleton<IFontService, FontService>();
+            services.AddSingleton<ISigningTokenValidatorService, SigningTokenValidatorService>();
             services.AddSingleton<Bs.Logs.ILogger>(_ => new BsLogToNLogAdapter(NLog.LogManager.GetLogger("Bs.Logs")));
             return services;
         }

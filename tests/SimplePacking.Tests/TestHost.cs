@@ -3,6 +3,7 @@ using System.IO;
 using Microsoft.Extensions.DependencyInjection;
 using SimplePacking.Model.Common.Services;
 using SimplePacking.Model.Common.Services.ApplicationData;
+using SimplePacking.Model.OperatorWorkplace;
 
 namespace SimplePacking.Tests
 {
@@ -14,7 +15,7 @@ namespace SimplePacking.Tests
         public TestHost(Action<IServiceCollection> configure = null)
         {
             Directory = Path.Combine(Path.GetTempPath(), "sp-tests", Guid.NewGuid().ToString("N"));
-            var services = new ServiceCollection().AddLogging().AddCommonServices();
+            var services = new ServiceCollection().AddLogging().AddCommonServices().AddOperatorWorkplaceModel();
             services.AddSingleton<IApplicationData>(new ApplicationData(Directory));
             configure?.Invoke(services);
             Services = services.BuildServiceProvider();
