@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using SimplePacking.Model.Common.Services.Settings;
 using SimplePacking.Model.OperatorWorkplace.Services.ForProject;
 using SimplePacking.Model.OperatorWorkplace.Services.Signing;
+using SimplePacking.Model.OperatorWorkplace.Services.ProductionTasks;
 
 namespace SimplePacking.Model.OperatorWorkplace
 {
@@ -10,6 +11,7 @@ namespace SimplePacking.Model.OperatorWorkplace
         public static IServiceCollection AddOperatorWorkplaceModel(this IServiceCollection services)
         {
             services.AddSingleton<IDeviceCodeProvider, DeviceCodeProvider>();
+            services.AddSingleton<IProductionTaskExchangeService, ProductionTaskExchangeService>();
             services.AddSingleton<ISpbProjectLoaderService, SpbProjectLoaderService>();
             // One instance under both interfaces, so a settings change clears the cache callers read.
             services.AddSingleton<SpbProjectProviderService>();

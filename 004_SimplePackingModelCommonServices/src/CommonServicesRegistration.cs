@@ -5,6 +5,7 @@ using SimplePacking.Model.Common.Services.Aggregation;
 using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.Common.Services.Config;
 using SimplePacking.Model.Common.Services.DataPackage;
+using SimplePacking.Model.Common.Services.Exchange;
 using SimplePacking.Model.Common.Services.Font;
 using SimplePacking.Model.Common.Services.ForProject;
 using SimplePacking.Model.Common.Services.HonestSign;
@@ -37,6 +38,9 @@ namespace SimplePacking.Model.Common.Services
             services.AddSingleton<IDeviceMarkingCodesBalanceService, DeviceMarkingCodesBalanceService>();
             services.AddSingleton<IVersionInfoMetricsExporterService, VersionInfoMetricsExporterService>();
             services.AddSingleton<IDataPackageService, DataPackageService>();
+            services.AddSingleton<ExchangeChannels>();
+            services.AddSingleton<IFlashDriveExchangeService>(sp => sp.GetRequiredService<ExchangeChannels>());
+            services.AddSingleton<IFileSystemExchangeService>(sp => sp.GetRequiredService<ExchangeChannels>());
             services.AddSingleton<IFontService, FontService>();
             services.AddSingleton<ISigningTokenValidatorService, SigningTokenValidatorService>();
             services.AddSingleton<Bs.Logs.ILogger>(_ => new BsLogToNLogAdapter(NLog.LogManager.GetLogger("Bs.Logs")));

@@ -4,6 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 using SimplePacking.Model.Common.Services;
 using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.OperatorWorkplace;
+using SimplePacking.Presenter.Base;
+using SimplePacking.Presenter.OperatorWorkplace;
 
 namespace SimplePacking.Tests
 {
@@ -15,7 +17,8 @@ namespace SimplePacking.Tests
         public TestHost(Action<IServiceCollection> configure = null)
         {
             Directory = Path.Combine(Path.GetTempPath(), "sp-tests", Guid.NewGuid().ToString("N"));
-            var services = new ServiceCollection().AddLogging().AddCommonServices().AddOperatorWorkplaceModel();
+            var services = new ServiceCollection().AddLogging().AddCommonServices().AddOperatorWorkplaceModel()
+                .AddPresenterBase().AddOperatorWorkplacePresenters();
             services.AddSingleton<IApplicationData>(new ApplicationData(Directory));
             configure?.Invoke(services);
             Services = services.BuildServiceProvider();

@@ -377,4 +377,34 @@ internal partial class AggregationService : IAggregationService
         }
     }
 
+    public async Task< Result< bool>> ExportStatisticsAsync( string file, CancellationToken cancellationToken)
+    {
+        try
+        {
+            using (var dataContext = new StatisticsDataContext( _applicationData))
+            {
+                if (! await dataContext.AggregationPallets.AsQueryable().AnyAsync( cancellationToken))
+                    return Result.Ok( false);
+
+                bool hadUnclosed = await dataContext.AggregationPallets.AsQueryable().AnyAsync( p => ! p.IsClosed, cancellationToken)
+                    || await dataContext.AggregationBoxes.AsQueryable().AnyAsync( b => ! b.IsClosed, cancellationToken);
+                await dataContext.Database.ExecuteSqlRawAsync( "VACUUM INTO {0}", new object[] { file }, cancellationToken);
+
+                using (var transaction = await dataContext.Database.BeginTransactionAsync( cancellationToken))
+                {
+                    await dataContext.Database.ExecuteSqlRawAsync( "DELETE FROM AggregationPortions", cancellationToken);
+                    await dataContext.Database.ExecuteSqlRawAsync( "DELETE FROM AggregationBoxes", cancellationToken);
+                    await dataContext.Database.ExecuteSqlRawAsync( "DELETE FROM AggregationPallets", cancellationToken);
+                    await transaction.CommitAsync( cancellationToken);
+                }
+
+                return Result.Ok( hadUnclosed);
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError( ex, "Statistics export failed");
+            return Result.Fail( new ExceptionalError( ex));
+        }
+    }
 }

@@ -25,6 +25,12 @@ namespace SimplePacking.Model.Common.Services.Aggregation
         Task<UnclosedAggregationInfo> GetUnclosedAggregationInfoAsync(CancellationToken cancellationToken);
         Task<OpenAggregationTreeDto> GetTreeDtoAsync(AggregationPackingMode packingMode, CancellationToken cancellationToken);
         Task<bool> OpenTreeHasHonestSignPortionsAsync(AggregationPackingMode packingMode, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Writes this station's statistics to the file and clears them here; true when unclosed
+        /// boxes or pallets went with them. With no statistics nothing is written.
+        /// </summary>
+        Task<Result<bool>> ExportStatisticsAsync(string file, CancellationToken cancellationToken);
     }
 
     public interface IAggregationDbSession : System.IDisposable

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using FluentResults;
+using SimplePacking.Model.Common.Services.HonestSign.Models;
 using System.Threading;
 using System.Threading.Tasks;
 using SimplePacking.Model.Common.Services.ApplicationData;
@@ -19,5 +22,12 @@ namespace SimplePacking.Model.Common.Services.HonestSign
         /// given context; the caller saves them.
         /// </summary>
         Task UpdateLastPrintedMcCodeToPrevForGtinAsync(StatisticsDataContext dataContext, string gtin, CancellationToken cancellationToken);
+
+        Task DeleteExpiredCodesAsync(CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Adds the codes the store does not hold yet.
+        /// </summary>
+        Task<Result<WriteMarkingCodesResult>> WriteCodes(IReadOnlyList<ExchangeMarkingCode> codes, CancellationToken cancellationToken);
     }
 }

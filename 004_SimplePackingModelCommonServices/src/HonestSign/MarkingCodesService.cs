@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using FluentResults;
+using SimplePacking.Model.Common.Services.HonestSign.Models.IssueOrders;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -74,6 +77,42 @@ namespace SimplePacking.Model.Common.Services.HonestSign
                 dataContext.LastPrintedMarkingCodes.Remove(pointer);
             else
                 pointer.Code = previous;
+        }
+    
+        public async Task DeleteExpiredCodesAsync(CancellationToken cancellationToken)
+        {
+            using var dataContext = new HonestSignDataContext(_applicationData);
+            var now = DateTime.Now;
+            dataContext.Codes.RemoveRange(await dataContext.Codes.Where(c => c.ExpirationDate < now).ToListAsync(cancellationToken));
+            await dataContext.SaveChangesAsync(cancellationToken);
+        }
+
+        public async Task<Result<WriteMarkingCodesResult>> WriteCodes(IReadOnlyList<ExchangeMarkingCode> codes, CancellationToken cancellationToken)
+        {
+            try
+            {
+                using var dataContext = new HonestSignDataContext(_applicationData);
+                var known = new HashSet<string>(await dataContext.Codes.Select(c => c.Value).ToListAsync(cancellationToken), StringComparer.Ordinal);
+                var result = new WriteMarkingCodesResult();
+                foreach (var code in codes.Where(c => !string.IsNullOrWhiteSpace(c?.Code)))
+                {
+                    if (!known.Add(code.Code))
+                    {
+                        result.SkippedCodes++;
+                        continue;
+                    }
+
+                    dataContext.Codes.Add(new Code { Value = code.Code, Gtin = code.Gtin, BulkIssueOrderId = code.BulkIssueOrderId, ExpirationDate = code.ExpirationDate });
+                    result.AddedCodes++;
+                }
+
+                await dataContext.SaveChangesAsync(cancellationToken);
+                return Result.Ok(result);
+            }
+            catch (Exception e) when (!(e is OperationCanceledException))
+            {
+                return Result.Fail(new ExceptionalError(e));
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.Common.Services.HonestSign.DeviceBalances;
 using SimplePacking.Model.Common.Services.HonestSign.Models.IssueOrders;
+using SimplePacking.Model.Common.Services.ProductionTasks;
 
 namespace SimplePacking.Model.Common.Services.HonestSign.DataContexts
 {
@@ -23,6 +24,8 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DataContexts
         public DbSet<ProductData> ProductDatas { get; set; }
         public DbSet<IssueOrder> IssueOrders { get; set; }
         public DbSet<Code> Codes { get; set; }
+        public DbSet<ProductionTask> ProductionTasks { get; set; }
+        public DbSet<ProductionTaskLine> ProductionTaskLines { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
             => optionsBuilder.UseSqlite(_connectionString);
