@@ -17,6 +17,9 @@ using SimplePacking.Model.Common.Services.ProductionDate;
 using SimplePacking.Model.Common.Services.ProductionTasks;
 using SimplePacking.Model.Common.Services.Settings;
 using SimplePacking.Model.Common.Services.Signing;
+using SimplePacking.Model.Common.Services.Stubs;
+using SimplePacking.Model.Common.Services.Vetis;
+using SimplePacking.Model.Services.License;
 
 namespace SimplePacking.Model.Common.Services
 {
@@ -43,6 +46,11 @@ namespace SimplePacking.Model.Common.Services
             services.AddSingleton<IFileSystemExchangeService>(sp => sp.GetRequiredService<ExchangeChannels>());
             services.AddSingleton<IFontService, FontService>();
             services.AddSingleton<ISigningTokenValidatorService, SigningTokenValidatorService>();
+            services.AddSingleton<IHonestSignService, HonestSignService>();
+            services.AddSingleton<IVetDocumentListCache, VetDocumentListCache>();
+            services.AddSingleton<ILicenseService, LicenseServiceStandIn>();
+            services.AddSingleton<ITrueApiClient, TrueApiStandIn>();
+            services.AddSingleton<IVetisService, VetisServiceStandIn>();
             services.AddSingleton<Bs.Logs.ILogger>(_ => new BsLogToNLogAdapter(NLog.LogManager.GetLogger("Bs.Logs")));
             return services;
         }

@@ -39,9 +39,20 @@ namespace SimplePacking.Presenter.Base
         string? Directory { get; }
     }
 
+    public interface ISaveFilePickerPresenter : IPresenter
+    {
+        bool IsCancelled { get; }
+        string? FileName { get; }
+    }
+
     public interface IFilePickerPresenterFactory
     {
         IDirectoryPickerPresenter CreateDirectoryBrowserPickerPresenter(string? initialDirectory, bool showNewFolderButton);
+
+        /// <summary>
+        /// Asks where to save a file; filter as in the Windows Forms file dialogs.
+        /// </summary>
+        ISaveFilePickerPresenter CreateSaveFilePickerPresenter(string filter, string defaultFileName);
     }
 
     internal class PresentersFactory : IPresentersFactory
@@ -89,8 +100,34 @@ namespace SimplePacking.Presenter.Base
         }
     }
 
+    internal class SaveFilePickerPresenter : ISaveFilePickerPresenter
+    {
+        private readonly string _filter;
+        private readonly string _defaultFileName;
+
+        public SaveFilePickerPresenter(string filter, string defaultFileName)
+        {
+            _filter = filter;
+            _defaultFileName = defaultFileName;
+        }
+
+        public bool IsCancelled { get; private set; }
+        public string? FileName { get; private set; }
+
+        public Task RunAsync()
+        {
+            using var dialog = new SaveFileDialog { Filter = _filter, FileName = _defaultFileName };
+            IsCancelled = dialog.ShowDialog() != DialogResult.OK;
+            FileName = IsCancelled ? null : dialog.FileName;
+            return Task.CompletedTask;
+        }
+    }
+
     internal class FilePickerPresenterFactory : IFilePickerPresenterFactory
     {
+        public ISaveFilePickerPresenter CreateSaveFilePickerPresenter(string filter, string defaultFileName)
+            => new SaveFilePickerPresenter(filter, defaultFileName);
+
         public IDirectoryPickerPresenter CreateDirectoryBrowserPickerPresenter(string? initialDirectory, bool showNewFolderButton)
             => new DirectoryPickerPresenter(initialDirectory, showNewFolderButton);
     }

@@ -6,6 +6,8 @@ using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.OperatorWorkplace;
 using SimplePacking.Presenter.Base;
 using SimplePacking.Presenter.OperatorWorkplace;
+using SimplePacking.Presenter.Editor;
+using SimplePacking.View.Editor.Impl.HonestSign;
 
 namespace SimplePacking.Tests
 {
@@ -18,7 +20,8 @@ namespace SimplePacking.Tests
         {
             Directory = Path.Combine(Path.GetTempPath(), "sp-tests", Guid.NewGuid().ToString("N"));
             var services = new ServiceCollection().AddLogging().AddCommonServices().AddOperatorWorkplaceModel()
-                .AddPresenterBase().AddOperatorWorkplacePresenters();
+                .AddPresenterBase().AddOperatorWorkplacePresenters()
+                .AddEditorPresenters().AddEditorViews();
             services.AddSingleton<IApplicationData>(new ApplicationData(Directory));
             configure?.Invoke(services);
             Services = services.BuildServiceProvider();

@@ -26,6 +26,11 @@ namespace SimplePacking.Model.Common.Services.HonestSign
         Task DeleteExpiredCodesAsync(CancellationToken cancellationToken);
 
         /// <summary>
+        /// The distinct bulk issue orders the stored codes among these came from.
+        /// </summary>
+        Task<IReadOnlyCollection<int>> GetDistinctBulkIssueOrderIdsByCodesAsync(IEnumerable<string> codes, CancellationToken cancellationToken);
+
+        /// <summary>
         /// Adds the codes the store does not hold yet.
         /// </summary>
         Task<Result<WriteMarkingCodesResult>> WriteCodes(IReadOnlyList<ExchangeMarkingCode> codes, CancellationToken cancellationToken);

@@ -79,6 +79,17 @@ namespace SimplePacking.Model.Common.Services.HonestSign
                 pointer.Code = previous;
         }
     
+        public async Task<IReadOnlyCollection<int>> GetDistinctBulkIssueOrderIdsByCodesAsync(IEnumerable<string> codes, CancellationToken cancellationToken)
+        {
+            var wanted = codes.ToList();
+            using var dataContext = new HonestSignDataContext(_applicationData);
+            return await dataContext.Codes.AsNoTracking()
+                .Where(c => wanted.Contains(c.Value) && c.BulkIssueOrderId != null)
+                .Select(c => c.BulkIssueOrderId.Value)
+                .Distinct()
+                .ToListAsync(cancellationToken);
+        }
+
         public async Task DeleteExpiredCodesAsync(CancellationToken cancellationToken)
         {
             using var dataContext = new HonestSignDataContext(_applicationData);

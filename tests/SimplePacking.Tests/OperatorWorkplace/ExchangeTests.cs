@@ -31,7 +31,7 @@ namespace SimplePacking.Tests.OperatorWorkplace
     public class ExchangeTests
     {
         /// <summary>
-        /// Stands in for the exchange window and the settings dialog; Done completes when a run shows its outcome.
+        /// Stands in for the exchange window and the settings dialog; Done completes when the presenter shows a run's outcome.
         /// </summary>
         private sealed class ViewDouble : IExchangeView, IExchangeSettingsView, IAwait
         {
@@ -62,7 +62,7 @@ namespace SimplePacking.Tests.OperatorWorkplace
             public IDisposable DisableView() => this;
             public void Dispose() { }
             public void ShowLastExchange(DateTime? lastExchangeUtc) { LastExchange.Add(lastExchangeUtc); Done.TrySetResult(true); }
-            public void ShowMessage(MessageInfo messageInfo) { Shown.Add(messageInfo.Message); Done.TrySetResult(true); }
+            public void ShowMessage(MessageInfo messageInfo) { Shown.Add(messageInfo.Message); if (messageInfo.MessageType == MessageType.Warning) Done.TrySetResult(true); }
             public void ShowError(ErrorInfo errorInfo) { Shown.Add(errorInfo.Message); Done.TrySetResult(true); }
             public bool AskConfirmation(string message, string title) { Shown.Add(message); return Confirm; }
         }
@@ -72,6 +72,7 @@ namespace SimplePacking.Tests.OperatorWorkplace
             public string? Directory { get; set; }
             public bool IsCancelled => Directory == null;
             public IDirectoryPickerPresenter CreateDirectoryBrowserPickerPresenter(string? initialDirectory, bool showNewFolderButton) => this;
+            public ISaveFilePickerPresenter CreateSaveFilePickerPresenter(string filter, string defaultFileName) => null;
             public Task RunAsync() => Task.CompletedTask;
         }
 

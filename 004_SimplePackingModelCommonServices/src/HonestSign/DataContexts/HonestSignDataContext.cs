@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.Common.Services.HonestSign.DeviceBalances;
+using SimplePacking.Model.Common.Services.HonestSign.Models;
 using SimplePacking.Model.Common.Services.HonestSign.Models.IssueOrders;
 using SimplePacking.Model.Common.Services.ProductionTasks;
 
@@ -25,6 +26,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DataContexts
         public DbSet<IssueOrder> IssueOrders { get; set; }
         public DbSet<Code> Codes { get; set; }
         public DbSet<ProductionTask> ProductionTasks { get; set; }
+        public DbSet<PuttingIntoCirculation> PuttingIntoCirculations { get; set; }
         public DbSet<ProductionTaskLine> ProductionTaskLines { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
@@ -33,6 +35,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DataContexts
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<IssueOrder>().OwnsOne(o => o.Status);
+            modelBuilder.Entity<PuttingIntoCirculation>().OwnsOne(d => d.Status);
             modelBuilder.Entity<Code>().HasIndex(c => c.Value);
         }
     }
