@@ -176,7 +176,11 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
             send.Click += (s, e) => SendDocument?.Invoke(this, EventArgs.Empty);
             _productionDate.ValueChanged += (s, e) => ProductionDateChanged?.Invoke(this, EventArgs.Empty);
             foreach (var control in new Control[] { _producerInn, _ownerInn, _participantInn, _tnVed, _vsdNumber })
+            {
                 control.KeyPress += (s, e) => Interacted?.Invoke(this, EventArgs.Empty);
+                // As an editor's error text, a field's error goes when the field changes.
+                control.TextChanged += (s, e) => ClearError(control);
+            }
         }
 
         private FlowLayoutPanel Buttons(Func<EventHandler> add, Func<EventHandler> delete)
@@ -215,6 +219,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
 
         public void RefreshCertificatesGrid()
         {
+            ClearError(_certificates);
             _certificateType.DataSource = CertificateTypes.ToList();
             _certificates.DataSource = null;
             _certificates.DataSource = Certificates.ToList();
@@ -222,6 +227,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
 
         public void RefreshLicencesGrid()
         {
+            ClearError(_licences);
             _licences.DataSource = null;
             _licences.DataSource = Licences.ToList();
         }
@@ -239,6 +245,12 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         {
             _inError.ForEach(c => _errors.SetError(c, string.Empty));
             _inError.Clear();
+        }
+
+        private void ClearError(Control control)
+        {
+            _errors.SetError(control, string.Empty);
+            _inError.Remove(control);
         }
 
         private void SetError(Control control, string error)
