@@ -31,7 +31,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         public static T Row<T>(TableLayoutPanel table, string caption, T control, SizeType sizeType = SizeType.AutoSize, float height = 0) where T : Control
         {
             table.RowStyles.Add(new RowStyle(sizeType, height));
-            control.Dock = DockStyle.Fill;
+            control.Dock = control is Button ? DockStyle.None : DockStyle.Fill;
             if (caption != null)
                 table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left }, 0, table.RowCount);
             table.Controls.Add(control, caption == null ? 0 : 1, table.RowCount);
@@ -79,7 +79,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
                     PlanQtyChanged?.Invoke(this, new ProductionTaskPlanQtyChangedEventArgs(_bound[e.RowIndex]));
             };
             FormLayout.Row(table, null, _items, SizeType.Percent, 100);
-            FormLayout.Row(table, null, _create).Dock = DockStyle.Right;
+            FormLayout.Row(table, null, _create).Anchor = AnchorStyles.Right | AnchorStyles.Top;
             _create.Click += (s, e) => Create?.Invoke(this, EventArgs.Empty);
         }
 
@@ -172,7 +172,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
             _water.Controls.Add(new Label { Text = Resource.PuttingIntoCirculation_Licences, Dock = DockStyle.Top });
             FormLayout.Row(table, null, _water);
             var send = FormLayout.Row(table, null, new Button { Text = Resource.PuttingIntoCirculation_Send, AutoSize = true });
-            send.Dock = DockStyle.Right;
+            send.Anchor = AnchorStyles.Right | AnchorStyles.Top;
             send.Click += (s, e) => SendDocument?.Invoke(this, EventArgs.Empty);
             _productionDate.ValueChanged += (s, e) => ProductionDateChanged?.Invoke(this, EventArgs.Empty);
             foreach (var control in new Control[] { _producerInn, _ownerInn, _participantInn, _tnVed, _vsdNumber })
@@ -287,7 +287,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
                 FormLayout.Column(nameof(VetDocumentInfo.ExpiryDate), Resource.Vsd_ExpiryDate, width: 110));
             FormLayout.Row(table, null, _documents, SizeType.Percent, 100);
             var select = FormLayout.Row(table, null, new Button { Text = Resource.Vsd_Select, AutoSize = true });
-            select.Dock = DockStyle.Right;
+            select.Anchor = AnchorStyles.Right | AnchorStyles.Top;
             select.Click += (s, e) => Select?.Invoke(this, EventArgs.Empty);
         }
 
