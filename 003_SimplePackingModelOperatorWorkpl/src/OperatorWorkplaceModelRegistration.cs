@@ -11,6 +11,7 @@ namespace SimplePacking.Model.OperatorWorkplace
         public static IServiceCollection AddOperatorWorkplaceModel(this IServiceCollection services)
         {
             services.AddSingleton<IDeviceCodeProvider, DeviceCodeProvider>();
+            services.AddSingleton<SimplePacking.Model.Common.Services.Metrics.ISpClientProvider, DeviceSpClientProvider>();
             services.AddSingleton<IProductionTaskExchangeService, ProductionTaskExchangeService>();
             services.AddSingleton<ISpbProjectLoaderService, SpbProjectLoaderService>();
             // One instance under both interfaces, so a settings change clears the cache callers read.

@@ -6,6 +6,8 @@ namespace Common.Labels
     public abstract class LabelItem
     {
         public string Formula { get; set; }
+        public int X { get; set; }
+        public int Y { get; set; }
     }
 
     public class TextBoxLabel : LabelItem
@@ -25,5 +27,8 @@ namespace Common.Label
     public class LabelTemplate2024
     {
         public List<Common.Labels.LabelItem> Items { get; set; } = new List<Common.Labels.LabelItem>();
+        public string PrinterName { get; set; }
+        public int Width { get; set; } = 400;
+        public int Height { get; set; } = 300;
     }
 }

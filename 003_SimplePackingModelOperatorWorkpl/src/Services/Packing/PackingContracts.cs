@@ -71,12 +71,18 @@ namespace SimplePacking.Model.OperatorWorkplace.Services.Packing
     }
 
     /// <summary>
-    /// Packing list templates (.repx files) per packing mode.
+    /// Packing list templates (.repx files) per packing mode, and where slips are printed.
     /// </summary>
     public class PackingListSettings
     {
         public Dictionary<PackingMode, string> BoxTemplates { get; set; } = new Dictionary<PackingMode, string>();
         public Dictionary<PackingMode, string> PalletTemplates { get; set; } = new Dictionary<PackingMode, string>();
+
+        /// <summary>
+        /// Modes whose box or pallet slip is printed when the box or pallet is closed.
+        /// </summary>
+        public List<PackingMode> PrintBoxSlipModes { get; set; } = new List<PackingMode>();
+        public List<PackingMode> PrintPalletSlipModes { get; set; } = new List<PackingMode>();
 
         public string GetBoxTemplate(PackingMode mode) => BoxTemplates.TryGetValue(mode, out var template) ? template : null;
         public string GetPalletTemplate(PackingMode mode) => PalletTemplates.TryGetValue(mode, out var template) ? template : null;
