@@ -61,6 +61,7 @@ namespace SimplePacking.Model.Common.Services
         /// </summary>
         public static async Task InitializeDatabasesAsync(IApplicationData applicationData, CancellationToken cancellationToken)
         {
+            System.IO.Directory.CreateDirectory(applicationData.ApplicationDirectory);
             using (var honestSignDataContext = new HonestSignDataContext(applicationData))
             {
                 await honestSignDataContext.Database.EnsureCreatedAsync(cancellationToken);

@@ -33,8 +33,6 @@ namespace Melvania.ScaleLib.Scale
 
     public class WeightInfo
     {
-        public decimal Weight { get; set; }
-        public bool IsStable { get; set; }
     }
 }
 

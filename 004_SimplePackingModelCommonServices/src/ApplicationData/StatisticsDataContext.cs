@@ -28,10 +28,7 @@ namespace SimplePacking.Model.Common.Services.ApplicationData
         public DbSet<LastPrintedMarkingCode> LastPrintedMarkingCodes { get; set; }
 
         internal static string DatabasePath(IApplicationData applicationData, string fileName)
-        {
-            Directory.CreateDirectory(applicationData.ApplicationDirectory);
-            return Path.Combine(applicationData.ApplicationDirectory, fileName);
-        }
+            => Path.Combine(applicationData.ApplicationDirectory, fileName);
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
             => optionsBuilder.UseSqlite(_connectionString);

@@ -14,8 +14,6 @@ namespace SimplePacking.Model.Common.Services.HonestSign.Models
     {
         public static OrderStatuses Instance { get; } = new OrderStatuses();
 
-        public OrderStatus CreatedStatus { get; } = new OrderStatus { ApiName = "CREATED" };
-        public OrderStatus ClosedStatus { get; } = new OrderStatus { ApiName = "CLOSED", IsClosed = true };
         public OrderStatus ErrorStatus { get; } = new OrderStatus { ApiName = "ERROR", IsError = true };
     }
 

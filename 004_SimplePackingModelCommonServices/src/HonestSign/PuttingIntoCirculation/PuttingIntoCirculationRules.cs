@@ -8,7 +8,6 @@ namespace SimplePacking.Model.Common.Services.HonestSign
 {
     public static class IntroduceGoodsProductionTypes
     {
-        public const string OwnProduction = "OWN_PRODUCTION";
         public const string ContractProduction = "CONTRACT_PRODUCTION";
 
         public static bool IsContract(string productionType) => productionType == ContractProduction;
