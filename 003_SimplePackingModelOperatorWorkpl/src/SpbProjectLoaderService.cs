@@ -110,17 +110,22 @@ namespace SimplePacking.Model.OperatorWorkplace.Services.ForProject
 
             try
             {
-                // The project loader reads from a path, so the bytes go through a temp file. If
-                // Load throws, the delete below is skipped and the temp file stays behind.
+                // The project loader reads from a path, so the bytes go through a temp file. It is
+                // deleted whether or not Load succeeds.
                 var projectTempFile = System.IO.Path.GetTempFileName();
 
                 System.IO.File.WriteAllBytes(projectTempFile, legacyProjectFile.Data);
 
                 var project = new global::Common.Project();
 
-                project.Load(projectTempFile);
-
-                System.IO.File.Delete(projectTempFile);
+                try
+                {
+                    project.Load(projectTempFile);
+                }
+                finally
+                {
+                    System.IO.File.Delete(projectTempFile);
+                }
 
                 var fontsFolder = System.IO.Path.Combine(_applicationData.ApplicationDirectory, 
                     Constants.SPDCurrentProjectDir, Constants.FontsDir);

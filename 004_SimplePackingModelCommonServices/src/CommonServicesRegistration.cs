@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using SimplePacking.Model.Common.Services.Aggregation;
 using SimplePacking.Model.Common.Services.ApplicationData;
@@ -70,6 +71,11 @@ namespace SimplePacking.Model.Common.Services
             using (var statisticsDataContext = new StatisticsDataContext(applicationData))
             {
                 await statisticsDataContext.Database.EnsureCreatedAsync(cancellationToken);
+                // EnsureCreated leaves a file that already has tables as it is, so an older file
+                // gets the last-printed pointer's table here.
+                await statisticsDataContext.Database.ExecuteSqlRawAsync(
+                    "CREATE TABLE IF NOT EXISTS LastPrintedMarkingCodes (Gtin TEXT NOT NULL CONSTRAINT PK_LastPrintedMarkingCodes PRIMARY KEY, Code TEXT NULL)",
+                    cancellationToken);
                 if (await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync(statisticsDataContext, cancellationToken))
                 {
                     await AggregationPortionsOrderCodeSchema.MigrateAsync(statisticsDataContext, cancellationToken);

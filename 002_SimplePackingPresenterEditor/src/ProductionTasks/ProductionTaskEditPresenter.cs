@@ -64,8 +64,7 @@ namespace SimplePacking.Presenter.Editor.ProductionTasks
 
             var devices = resultLicense.Value.Devices.ToArray();
             // Duplicate nomenclature ids collapse to the last line, so the dictionary build never
-            // throws here; OnSave uses a plain ToDictionary and would throw on the same
-            // duplicates.
+            // throws here; OnSave collapses them the same way.
             var existingLines = (_productionTask.Lines ?? new System.Collections.Generic.List<ProductionTaskLine>())
                 .GroupBy(line => line.NomenclatureId)
                 .ToDictionary(group => group.Key, group => group.Last());
@@ -103,7 +102,8 @@ namespace SimplePacking.Presenter.Editor.ProductionTasks
             }
 
             var existingLines = (_productionTask.Lines ?? new System.Collections.Generic.List<ProductionTaskLine>())
-                .ToDictionary(line => line.NomenclatureId);
+                .GroupBy(line => line.NomenclatureId)
+                .ToDictionary(group => group.Key, group => group.Last());
             // Produced quantities are captured before the edit so every surviving line keeps its
             // FactQty; lines new to the task start at 0.
             var existingFacts = existingLines.ToDictionary(pair => pair.Key, pair => pair.Value.FactQty);

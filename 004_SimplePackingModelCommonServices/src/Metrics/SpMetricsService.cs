@@ -38,7 +38,7 @@ namespace SimplePacking.Model.Common.Services.Metrics
                 }
             }
 
-            var additionalParams = await GetAdditionalParams(default);
+            var additionalParams = await GetAdditionalParams(ct);
 
             // The client tag comes first, then the caller's tags.
             featureUsingGauge.Record(1, additionalParams.Concat(featureUsingParams).ToArray());

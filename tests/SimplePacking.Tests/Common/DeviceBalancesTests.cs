@@ -48,7 +48,9 @@ namespace SimplePacking.Tests.Common
             Assert.Equal(new[] { "G1", "G5" }, (await service.GetEnabledWatchSettingsAsync(default)).Select(w => w.Gtin).OrderBy(g => g));
 
             await service.ClearWatchErrorAsync("DEV1", "G5", default);
-            Assert.Equal("", (await service.GetBalancesAsync(default)).Value.Single(r => r.Gtin == "G5").Status);
+            await service.SaveWatchSettingsAsync(new DeviceGtinWatchUpdate { DeviceCode = "dev1", Gtin = "G1", WatchEnabled = false, MinRemaining = 6 }, default);
+            rows = (await service.GetBalancesAsync(default)).Value;
+            Assert.Equal(("", 6, false), (rows.Single(r => r.Gtin == "G5").Status, rows.Single(r => r.Gtin == "G1").MinRemaining, rows.Single(r => r.Gtin == "G1").WatchEnabled));
             Assert.True((await service.SaveWatchSettingsAsync(new DeviceGtinWatchUpdate { DeviceCode = "DEV1" }, default)).IsFailed);
         }
     }

@@ -1,6 +1,9 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
+using SimplePacking.Model.Common.Services;
 using SimplePacking.Model.Common.Services.Aggregation;
+using SimplePacking.Model.Common.Services.Aggregation.Models;
 using SimplePacking.Model.Common.Services.ApplicationData;
 using SimplePacking.Model.Common.Services.HonestSign.Utilisation;
 using Xunit;
@@ -15,18 +18,16 @@ namespace SimplePacking.Tests.Common
         };
 
         [Fact]
-        public async Task MigratesAnOlderDatabaseWithTheSameRuleAsToOrderCode()
+        public async Task TheStartUpgradesAnOlderDatabaseWithTheSameRuleAsToOrderCodeAndItTakesPortions()
         {
             using var host = new TestHost();
-            var file = System.IO.Path.Combine(host.Directory, "old.db");
-            using var context = new StatisticsDataContext("Data Source=" + file);
-            context.Database.ExecuteSqlRaw("CREATE TABLE AggregationPortions (AggregationPortionId INTEGER PRIMARY KEY, TP TEXT NOT NULL)");
-            foreach (var code in Codes)
-                context.Database.ExecuteSqlInterpolated($"INSERT INTO AggregationPortions (TP) VALUES ({code})");
+            await host.Get<IAggregationService>().SavePalletsAsync(new[] { new AggregationPallet { TPIC = "P", AggregationBoxes = { new AggregationBox { TPIC = "B",
+                AggregationPortions = Codes.Select(code => new AggregationPortion { TP = code }).ToList() } } } }, default);
+            using var context = new StatisticsDataContext(host.ApplicationData);
+            context.Database.ExecuteSqlRaw("DROP TABLE LastPrintedMarkingCodes; DROP INDEX IX_AggregationPortions_OrderCode; ALTER TABLE AggregationPortions DROP COLUMN OrderCode");
 
             Assert.True(await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync(context, default));
-            var result = await AggregationPortionsOrderCodeSchema.MigrateAsync(context, default);
-            Assert.Equal((5, true, true), (result.UpdatedRows, result.ColumnCreated, result.IndexCreated));
+            await CommonServicesRegistration.InitializeDatabasesAsync(host.ApplicationData, default);
             Assert.False(await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync(context, default));
 
             var connection = context.Database.GetDbConnection();
@@ -42,6 +43,10 @@ namespace SimplePacking.Tests.Common
                 Assert.Equal(MarkingCodeWeightHelper.ToOrderCode(code), (string)command.ExecuteScalar());
             }
             Assert.Equal("ABXY", MarkingCodeWeightHelper.ToOrderCode(Codes[0]));
+
+            var service = host.Get<IAggregationService>();
+            await service.AddPortionAsync(new AddAggregationPortionRequest { PackingMode = AggregationPackingMode.Single, Tp = "0104600000000001215abc", Gtin = "04600000000001" }, default);
+            Assert.NotNull(await service.CancelPortionAsync(AggregationPackingMode.Single, default));
         }
     }
 }

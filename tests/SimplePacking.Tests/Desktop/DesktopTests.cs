@@ -70,7 +70,19 @@ namespace SimplePacking.Tests.Desktop
             using var host = new TestHost();
             var preview = host.Get<IPackingListPreviewService>();
             var boxes = new List<object> { new object() };
-            string Refusal(Action action) => Assert.Throws<InvalidOperationException>(action).Message;
+            // On a thread with a Windows Forms context, as the main window calls it.
+            string Refusal(Action action)
+            {
+                Exception refusal = null;
+                var ui = new Thread(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+                    refusal = Record.Exception(action);
+                }) { IsBackground = true };
+                ui.Start();
+                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "The preview froze the UI thread");
+                return Assert.IsType<InvalidOperationException>(refusal).Message;
+            }
 
             Assert.Equal("Ящик не выбран", Refusal(() => preview.PreviewBoxes(new List<object>(), null)));
             Assert.Equal("Паллета не выбрана", Refusal(() => preview.PreviewPallets(null, null)));

@@ -78,7 +78,8 @@ namespace SimplePacking.Tests.Editor
         private static ProductionTask Task(ProductionTaskStatus status) => new ProductionTask
         {
             Id = 4, TaskId = "T4", DeviceCode = "DEV1", Status = status, DisplayName = "Смена",
-            Lines = { new ProductionTaskLine { NomenclatureId = 1, ProductName = "Сыр", PlanQty = 10, FactQty = 4 }, new ProductionTaskLine { NomenclatureId = 2, ProductName = "Масло", PlanQty = 5 } }
+            Lines = { new ProductionTaskLine { NomenclatureId = 1, ProductName = "Сыр", PlanQty = 9, FactQty = 3 }, new ProductionTaskLine { NomenclatureId = 2, ProductName = "Масло", PlanQty = 5 },
+                new ProductionTaskLine { NomenclatureId = 1, ProductName = "Сыр", PlanQty = 10, FactQty = 4 } }
         };
 
         [Fact]

@@ -101,7 +101,10 @@ namespace SimplePacking.Tests.OperatorWorkplace
             Assert.Equal("token.sig", Assert.IsType<RequiredFileMissedError>(await Load(host, WriteSpb(dir, Entry("project.xml", ProjectXml())))).MissedFile);
             Assert.IsType<UnathorizedError>(await Load(guarded, WriteSpb(dir, Entry("token.sig", "t"), Entry("project.xml", ProjectXml()))));
             Assert.Equal("project.xml", Assert.IsType<RequiredFileMissedError>(await Load(host, WriteSpb(dir, Entry("token.sig", "t")))).MissedFile);
+            string[] TempFiles() => Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp").OrderBy(f => f).ToArray();
+            var tempFiles = TempFiles();
             Assert.NotNull(Assert.IsType<LegacyProjectLoadingError>(await Load(host, WriteSpb(dir, Entry("token.sig", "t"), Entry("project.xml", "<broken")))).Exception);
+            Assert.Equal(tempFiles, TempFiles());
         }
 
         [Fact]

@@ -21,7 +21,9 @@ namespace SimplePackingDesktop.Services.Packing
 
         public async Task<PackingListSettings> GetAsync(CancellationToken cancellationToken)
         {
-            var settings = (await _settingsService.GetSettingsAsync<PackingListSettings>(cancellationToken)).Value;
+            // Read off the caller's context, so a caller that waits on the UI thread is not left
+            // waiting for that thread.
+            var settings = (await Task.Run(() => _settingsService.GetSettingsAsync<PackingListSettings>(cancellationToken)).ConfigureAwait(false)).Value;
             foreach (PackingMode mode in System.Enum.GetValues(typeof(PackingMode)))
             {
                 if (!settings.BoxTemplates.ContainsKey(mode))

@@ -40,9 +40,11 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DeviceBalances
                 var snapshots = await dataContext.DeviceGtinBalanceSnapshots.AsNoTracking().ToListAsync(cancellationToken);
                 var watches = await dataContext.DeviceGtinWatchSettings.AsNoTracking().ToListAsync(cancellationToken);
 
-                // ToDictionary throws when two watch rows differ only by letter case in device
-                // code or GTIN. The catch below then fails the whole call.
-                var watchByKey = watches.ToDictionary(w => WatchKey(w.DeviceCode, w.Gtin), StringComparer.OrdinalIgnoreCase);
+                // Watch rows that differ only by letter case in device code or GTIN collapse to
+                // the last one, so ToDictionary never meets a duplicate key.
+                var watchByKey = watches
+                    .GroupBy(w => WatchKey(w.DeviceCode, w.Gtin), StringComparer.OrdinalIgnoreCase)
+                    .ToDictionary(g => g.Key, g => g.Last(), StringComparer.OrdinalIgnoreCase);
                 var inFlightStatuses = await LoadInFlightStatusesAsync(dataContext, cancellationToken);
 
                 var rows = new Dictionary<string, DeviceMarkingCodesBalanceRow>(StringComparer.OrdinalIgnoreCase);
@@ -56,7 +58,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DeviceBalances
 
                 // Enabled watches with no snapshot still get a row, with zero counts, so a watch
                 // stays visible before any balance arrives.
-                foreach (var watch in watches.Where(w => w.WatchEnabled))
+                foreach (var watch in watchByKey.Values.Where(w => w.WatchEnabled))
                 {
                     var key = WatchKey(watch.DeviceCode, watch.Gtin);
                     if (rows.ContainsKey(key)) continue;
