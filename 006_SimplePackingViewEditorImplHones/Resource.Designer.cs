@@ -40,6 +40,9 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         internal static string PuttingIntoCirculation_ParticipantInn => ResourceManager.GetString("PuttingIntoCirculation_ParticipantInn", Culture);
         internal static string PuttingIntoCirculation_ProductionType => ResourceManager.GetString("PuttingIntoCirculation_ProductionType", Culture);
         internal static string PuttingIntoCirculation_ProductionDate => ResourceManager.GetString("PuttingIntoCirculation_ProductionDate", Culture);
+        internal static string PuttingIntoCirculation_CertificateDate => ResourceManager.GetString("PuttingIntoCirculation_CertificateDate", Culture);
+        internal static string PuttingIntoCirculation_WellNumber => ResourceManager.GetString("PuttingIntoCirculation_WellNumber", Culture);
+        internal static string PuttingIntoCirculation_LicenceDate => ResourceManager.GetString("PuttingIntoCirculation_LicenceDate", Culture);
         internal static string PuttingIntoCirculation_TnVed => ResourceManager.GetString("PuttingIntoCirculation_TnVed", Culture);
         internal static string PuttingIntoCirculation_Vsd => ResourceManager.GetString("PuttingIntoCirculation_Vsd", Culture);
         internal static string PuttingIntoCirculation_Certificates => ResourceManager.GetString("PuttingIntoCirculation_Certificates", Culture);

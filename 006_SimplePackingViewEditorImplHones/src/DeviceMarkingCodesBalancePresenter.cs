@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SimplePacking.Model.Common.Services.HonestSign.DeviceBalances;
@@ -46,7 +47,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign.DeviceBalances
             var rows = await _service.GetBalancesAsync(CancellationToken.None);
             if (rows.IsFailed)
             {
-                _viewAsync.ShowError(new ErrorInfo(string.Join("\r\n", rows.Errors), Resource.DeviceMarkingCodesBalance_Title, ErrorSeverity.Error));
+                _viewAsync.ShowError(new ErrorInfo(string.Join("\r\n", rows.Errors.Select(error => error.Message)), Resource.DeviceMarkingCodesBalance_Title, ErrorSeverity.Error));
                 return;
             }
 
@@ -58,7 +59,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign.DeviceBalances
             var saved = await _service.SaveWatchSettingsAsync(update, CancellationToken.None);
             if (saved.IsFailed)
             {
-                _viewAsync.ShowError(new ErrorInfo(string.Join("\r\n", saved.Errors), Resource.DeviceMarkingCodesBalance_Title, ErrorSeverity.Error));
+                _viewAsync.ShowError(new ErrorInfo(string.Join("\r\n", saved.Errors.Select(error => error.Message)), Resource.DeviceMarkingCodesBalance_Title, ErrorSeverity.Error));
                 await RefreshAsync();
             }
         }

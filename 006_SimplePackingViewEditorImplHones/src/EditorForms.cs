@@ -58,6 +58,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         private readonly DataGridView _items = FormLayout.Grid();
         private readonly Button _create = new Button { AutoSize = true };
         private ProductionTaskCreationItem[] _bound = new ProductionTaskCreationItem[0];
+        private bool _raisingPlanQtyChanged;
 
         public event EventHandler Create;
         public event EventHandler<ProductionTaskPlanQtyChangedEventArgs> PlanQtyChanged;
@@ -75,8 +76,12 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
                 FormLayout.Column(nameof(ProductionTaskCreationItem.PlanQty), Resource.ProductionTask_Plan, readOnly: false, width: 100));
             _items.CellValueChanged += (s, e) =>
             {
-                if (e.RowIndex >= 0)
-                    PlanQtyChanged?.Invoke(this, new ProductionTaskPlanQtyChangedEventArgs(_bound[e.RowIndex]));
+                if (e.RowIndex < 0)
+                    return;
+                // The edit is being committed: EndEdit in GetItems would raise this event again.
+                _raisingPlanQtyChanged = true;
+                PlanQtyChanged?.Invoke(this, new ProductionTaskPlanQtyChangedEventArgs(_bound[e.RowIndex]));
+                _raisingPlanQtyChanged = false;
             };
             FormLayout.Row(table, null, _items, SizeType.Percent, 100);
             FormLayout.Row(table, null, _create).Anchor = AnchorStyles.Right | AnchorStyles.Top;
@@ -103,7 +108,8 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
 
         public ProductionTaskCreationItem[] GetItems()
         {
-            _items.EndEdit();
+            if (!_raisingPlanQtyChanged)
+                _items.EndEdit();
             return _bound;
         }
     }
@@ -128,6 +134,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         private readonly DataGridViewComboBoxColumn _certificateType = new DataGridViewComboBoxColumn
             { DataPropertyName = nameof(CertificateDocumentData.CertificateType), HeaderText = Resource.PuttingIntoCirculation_Certificates, Width = 220, ValueMember = nameof(CertificateType.Code), DisplayMember = nameof(CertificateType.DisplayName) };
         private readonly List<Control> _inError = new List<Control>();
+        private bool _settingProductionDate;
 
         public event EventHandler AddCertificate;
         public event EventHandler DeleteCertificate;
@@ -158,12 +165,12 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
             FormLayout.Row(table, null, _vsdHint);
             _certificates.Columns.AddRange(_certificateType,
                 FormLayout.Column(nameof(CertificateDocumentData.CertificateNumber), "№", false, 160),
-                FormLayout.Column(nameof(CertificateDocumentData.CertificateDate), Resource.PuttingIntoCirculation_ProductionDate, false, 120),
-                FormLayout.Column(nameof(CertificateDocumentData.WellNumber), "№ скважины", false, 120));
+                FormLayout.Column(nameof(CertificateDocumentData.CertificateDate), Resource.PuttingIntoCirculation_CertificateDate, false, 120),
+                FormLayout.Column(nameof(CertificateDocumentData.WellNumber), Resource.PuttingIntoCirculation_WellNumber, false, 120));
             FormLayout.Row(table, Resource.PuttingIntoCirculation_Certificates, Buttons(() => AddCertificate, () => DeleteCertificate));
             FormLayout.Row(table, null, _certificates);
             _licences.Columns.AddRange(FormLayout.Column(nameof(Licence.LicenceNumber), "№", false, 200),
-                FormLayout.Column(nameof(Licence.LicenceDate), Resource.PuttingIntoCirculation_ProductionDate, false, 120));
+                FormLayout.Column(nameof(Licence.LicenceDate), Resource.PuttingIntoCirculation_LicenceDate, false, 120));
             _licences.Dock = DockStyle.Fill;
             var licencesButtons = Buttons(() => AddLicence, () => DeleteLicence);
             licencesButtons.Dock = DockStyle.Top;
@@ -174,7 +181,14 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
             var send = FormLayout.Row(table, null, new Button { Text = Resource.PuttingIntoCirculation_Send, AutoSize = true });
             send.Anchor = AnchorStyles.Right | AnchorStyles.Top;
             send.Click += (s, e) => SendDocument?.Invoke(this, EventArgs.Empty);
-            _productionDate.ValueChanged += (s, e) => ProductionDateChanged?.Invoke(this, EventArgs.Empty);
+            _productionDate.ValueChanged += (s, e) =>
+            {
+                if (!_settingProductionDate)
+                    ProductionDateChanged?.Invoke(this, EventArgs.Empty);
+            };
+            // As the fields, a grid's error goes when one of its cells is edited.
+            _certificates.CellValueChanged += (s, e) => ClearError(_certificates);
+            _licences.CellValueChanged += (s, e) => ClearError(_licences);
             foreach (var control in new Control[] { _producerInn, _ownerInn, _participantInn, _tnVed, _vsdNumber })
             {
                 control.KeyPress += (s, e) => Interacted?.Invoke(this, EventArgs.Empty);
@@ -206,7 +220,12 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         public DateTime ProductionDate
         {
             get => _productionDate.Value.Date;
-            set => _productionDate.Value = value.Year <= 1 ? DateTime.Today : value;
+            set
+            {
+                _settingProductionDate = true;
+                _productionDate.Value = value.Year <= 1 ? DateTime.Today : value;
+                _settingProductionDate = false;
+            }
         }
 
         public List<CertificateDocumentData> Certificates { get; } = new List<CertificateDocumentData>();
@@ -256,7 +275,8 @@ namespace SimplePacking.View.Editor.Impl.HonestSign
         private void SetError(Control control, string error)
         {
             _errors.SetError(control, error);
-            _inError.Add(control);
+            if (!_inError.Contains(control))
+                _inError.Add(control);
         }
 
         public override System.Threading.Tasks.Task ShowAsync()

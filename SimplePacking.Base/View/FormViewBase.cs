@@ -24,6 +24,15 @@ namespace SimplePacking.View.Base
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Closes the window even while DisableView holds it: Mono ignores Close on a disabled form.
+        /// </summary>
+        public new void Close()
+        {
+            Enabled = true;
+            base.Close();
+        }
+
         public IAwait Await() => new Awaiter(this, _closed.Token);
 
         public IDisposable DisableView()

@@ -41,10 +41,16 @@ namespace DevExpress.XtraPrinting
                 var sheet = workbook.Worksheets.Add("Sheet1");
                 var (captions, rows) = _document.Value;
                 for (var c = 0; c < captions.Count; c++)
-                    sheet.Cell(1, c + 1).Value = captions[c];
+                    sheet.Cell(1, c + 1).SetValue(captions[c]);
+                // Text stays text (SetValue takes no guess at a number or date in it); numbers and flags as they are.
                 for (var r = 0; r < rows.Count; r++)
                     for (var c = 0; c < rows[r].Count; c++)
-                        sheet.Cell(r + 2, c + 1).Value = rows[r][c];
+                    {
+                        if (rows[r][c] is string text)
+                            sheet.Cell(r + 2, c + 1).SetValue(text);
+                        else
+                            sheet.Cell(r + 2, c + 1).Value = rows[r][c];
+                    }
                 sheet.Columns().AdjustToContents();
                 workbook.SaveAs(filePath);
             }

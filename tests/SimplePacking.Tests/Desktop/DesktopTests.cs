@@ -70,17 +70,11 @@ namespace SimplePacking.Tests.Desktop
             using var host = new TestHost();
             var preview = host.Get<IPackingListPreviewService>();
             var boxes = new List<object> { new object() };
-            // On a thread with a Windows Forms context, as the main window calls it.
+            // On the thread with a Windows Forms context, as the main window calls it.
             string Refusal(Action action)
             {
                 Exception refusal = null;
-                var ui = new Thread(() =>
-                {
-                    SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
-                    refusal = Record.Exception(action);
-                }) { IsBackground = true };
-                ui.Start();
-                Assert.True(ui.Join(TimeSpan.FromSeconds(30)), "The preview froze the UI thread");
+                UiThread.Run(() => Task.FromResult(refusal = Record.Exception(action)));
                 return Assert.IsType<InvalidOperationException>(refusal).Message;
             }
 

@@ -27,7 +27,7 @@ namespace SimplePacking.Tests.Editor
         }
 
         [Fact]
-        public async Task RefreshShowsTranslatedStatusesAWatchEditIsSavedAndExportWritesXlsx()
+        public void RefreshShowsTranslatedStatusesAWatchEditIsSavedAndExportWritesXlsx() => UiThread.Run(async () =>
         {
             var picker = new SavePicker();
             using var host = new TestHost(s => s.AddSingleton<IFilePickerPresenterFactory>(picker));
@@ -35,11 +35,11 @@ namespace SimplePacking.Tests.Editor
             using (var context = new HonestSignDataContext(host.ApplicationData))
             {
                 context.IssueOrders.Add(new IssueOrder { Device = new Device { DeviceCode = "DEV1", Name = "Линия 1" }, Status = new OrderStatus { ApiName = "CREATED" },
-                    CreationDate = DateTime.Now, ProductDatas = { new ProductData { Gtin = "G1", Quantity = 5 } } });
+                    CreationDate = DateTime.Now, ProductDatas = { new ProductData { Gtin = "04600000000031", Quantity = 5 } } });
                 context.SaveChanges();
             }
             await service.UpsertSnapshotsAsync(new[] { new DeviceCodesRemainingSnapshot { DeviceCode = "DEV1", CapturedAt = DateTime.Now,
-                Items = new System.Collections.Generic.List<DeviceCodesRemainingSnapshotItem> { new DeviceCodesRemainingSnapshotItem { Gtin = "G1", Remaining = 7 }, new DeviceCodesRemainingSnapshotItem { Gtin = "G2", Remaining = 2 } } } }, default);
+                Items = new System.Collections.Generic.List<DeviceCodesRemainingSnapshotItem> { new DeviceCodesRemainingSnapshotItem { Gtin = "04600000000031", Remaining = 7 }, new DeviceCodesRemainingSnapshotItem { Gtin = "G2", Remaining = 2 } } } }, default);
             await service.SaveWatchSettingsAsync(new DeviceGtinWatchUpdate { DeviceCode = "DEV1", Gtin = "G2", WatchEnabled = true }, default);
             await service.SetWatchErrorAsync("DEV1", "G2", "нет связи", default);
 
@@ -53,7 +53,7 @@ namespace SimplePacking.Tests.Editor
             var grid = Find<DataGridView>(window);
             grid[grid.Columns["colWatchEnabled"].Index, 0].Value = true;
             for (var i = 0; i < 50 && (await service.GetEnabledWatchSettingsAsync(default)).Count < 2; i++) await Task.Delay(50);
-            Assert.Equal(new[] { "G1", "G2" }, (await service.GetEnabledWatchSettingsAsync(default)).Select(w => w.Gtin).OrderBy(g => g));
+            Assert.Equal(new[] { "04600000000031", "G2" }, (await service.GetEnabledWatchSettingsAsync(default)).Select(w => w.Gtin).OrderBy(g => g));
 
             picker.FileName = System.IO.Path.Combine(host.Directory, "balances.xlsx");
             await presenter.ExportAsync();
@@ -63,7 +63,8 @@ namespace SimplePacking.Tests.Editor
             Assert.Equal("Статус", sheet.Cell(1, 10).GetString());
             Assert.Equal(new[] { "Заказываются", "нет связи" }, new[] { sheet.Cell(2, 10).GetString(), sheet.Cell(3, 10).GetString() });
             Assert.Equal(7, sheet.Cell(2, 5).GetValue<int>());
-        }
+            Assert.Equal(("04600000000031", XLDataType.Text), (sheet.Cell(2, 3).GetString(), sheet.Cell(2, 9).DataType));
+        });
 
         private static T Find<T>(Control control) where T : Control
             => control as T ?? control.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);

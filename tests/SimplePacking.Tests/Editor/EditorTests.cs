@@ -22,6 +22,7 @@ using SimplePacking.Presenter.Editor.ProductionTasks;
 using SimplePacking.View.Base;
 using SimplePacking.View.Base.ErrorHandling;
 using SimplePacking.View.Editor.HonestSign.PuttingIntoCirculation;
+using SimplePacking.View.Editor.Impl.HonestSign;
 using SimplePacking.View.Editor.Impl.HonestSign.DeviceBalances;
 using SimplePacking.View.Editor.ProductionTasks;
 using Xunit;
@@ -45,26 +46,14 @@ namespace SimplePacking.Tests.Editor
         public void ShowError(ErrorInfo errorInfo) => Shown.Add(errorInfo.Message);
     }
 
-    internal sealed class TaskDialog : DialogDouble, IProductionTaskCreationView
+    /// <summary>
+    /// The task window, with its messages kept for the test instead of shown in message boxes.
+    /// </summary>
+    internal sealed class TaskWindow : ProductionTaskCreationForm, IProductionTaskCreationView
     {
-        public event EventHandler Create;
-        public event EventHandler<ProductionTaskPlanQtyChangedEventArgs> PlanQtyChanged;
-        public Device SelectedDevice { get; set; }
-        public string DisplayName { get; set; }
-        public decimal WeightTolerancePercent { get; set; }
-        public Device[] Devices { get; private set; }
-        public ProductionTaskCreationItem[] Items { get; set; }
-        public bool CreateEnabled { get; private set; }
-        public void SetDevices(Device[] devices) => Devices = devices;
-        public void SetSelectedDevice(Device device) => SelectedDevice = device;
-        public void SetDeviceSelectionEnabled(bool enabled) { }
-        public void SetItems(ProductionTaskCreationItem[] items) { Items = items; Shown.Add("items"); }
-        public void SetCreateEnabled(bool enabled) => CreateEnabled = enabled;
-        public void SetCreateButtonText(string text) { }
-        public void SetTitle(string text) { }
-        public ProductionTaskCreationItem[] GetItems() => Items;
-        public void Save() => Create?.Invoke(this, EventArgs.Empty);
-        public void Edit(int index, decimal plan) { Items[index].PlanQty = plan; PlanQtyChanged?.Invoke(this, new ProductionTaskPlanQtyChangedEventArgs(Items[index])); }
+        public List<string> Shown { get; } = new List<string>();
+        public new void ShowMessage(MessageInfo messageInfo) => Shown.Add(messageInfo.Message);
+        public new void ShowError(ErrorInfo errorInfo) => Shown.Add(errorInfo.Message);
     }
 
     internal sealed class LicenceDouble : ILicenseService
@@ -83,37 +72,44 @@ namespace SimplePacking.Tests.Editor
         };
 
         [Fact]
-        public async Task EditingATaskShowsTheLicenceRefusalAndBehindItKeepsThePlanRules()
+        public void EditingATaskShowsTheLicenceRefusalAndBehindItKeepsThePlanRules() => UiThread.Run(async () =>
         {
-            var refused = new TaskDialog();
+            var refused = new TaskWindow();
             using (var guarded = new TestHost(s => s.AddSingleton<IProductionTaskCreationView>(refused)))
                 await guarded.Get<IPresentersFactory>().CreatePresenter<IProductionTaskEditPresenter>(Task(ProductionTaskStatus.Draft)).RunAsync();
             Assert.Equal(new[] { "Сервер лицензий недоступен" }, refused.Shown);
 
-            var view = new TaskDialog();
+            var view = new TaskWindow();
             using var host = new TestHost(s => s.AddSingleton<IProductionTaskCreationView>(view).AddSingleton<ILicenseService>(new LicenceDouble()));
-            var factory = host.Get<IPresentersFactory>();
-            var draft = factory.CreatePresenter<IProductionTaskEditPresenter>(Task(ProductionTaskStatus.Draft));
-            var run = draft.RunAsync();
-            Assert.Equal(("Линия 1", "Смена", 3m, true), (view.SelectedDevice.Name, view.DisplayName, view.WeightTolerancePercent, view.CreateEnabled));
-            Assert.Equal(new[] { "Масло", "Сыр" }, view.Items.Select(i => i.ProductName).OrderBy(n => n));
-            foreach (var i in Enumerable.Range(0, view.Items.Length)) view.Edit(i, 0);
-            Assert.False(view.CreateEnabled);
-            view.Edit(view.Items.ToList().FindIndex(i => i.NomenclatureId == 1), 12);
-            Assert.True(view.CreateEnabled);
-            view.Save();
+            var draft = host.Get<IPresentersFactory>().CreatePresenter<IProductionTaskEditPresenter>(Task(ProductionTaskStatus.Draft));
+            var run = UiThread.Start(draft.RunAsync);
+            await UiThread.Window<TaskWindow>();
+            var grid = UiThread.Find<DataGridView>(view);
+            var save = UiThread.Find<Button>(view);
+            var items = grid.Rows.Cast<DataGridViewRow>().Select(r => (ProductionTaskCreationItem)r.DataBoundItem).ToList();
+            Assert.Equal(("Линия 1", "Смена", 3m, true), (view.SelectedDevice.Name, view.DisplayName, view.WeightTolerancePercent, save.Enabled));
+            Assert.Equal(new[] { "Масло", "Сыр" }, items.Select(i => i.ProductName).OrderBy(n => n));
+            foreach (var i in Enumerable.Range(0, items.Count)) UiThread.Type(grid, 3, i, "0");
+            Assert.False(save.Enabled);
+            UiThread.Type(grid, 3, items.FindIndex(i => i.NomenclatureId == 1), "12");
+            Assert.True(save.Enabled);
+            save.PerformClick();
             await run;
             Assert.Equal(new[] { (1, 12m, 4m) }, draft.Result.Lines.Select(l => (l.NomenclatureId, l.PlanQty, l.FactQty)));
 
-            var sentView = new TaskDialog();
+            var sentView = new TaskWindow();
             using var sentHost = new TestHost(s => s.AddSingleton<IProductionTaskCreationView>(sentView).AddSingleton<ILicenseService>(new LicenceDouble()));
             var sent = sentHost.Get<IPresentersFactory>().CreatePresenter<IProductionTaskEditPresenter>(Task(ProductionTaskStatus.Sent));
-            _ = sent.RunAsync();
-            sentView.Items.Single(i => i.NomenclatureId == 2).PlanQty = 0;
-            sentView.Save();
+            run = UiThread.Start(sent.RunAsync);
+            await UiThread.Window<TaskWindow>();
+            grid = UiThread.Find<DataGridView>(sentView);
+            UiThread.Type(grid, 3, grid.Rows.Cast<DataGridViewRow>().ToList().FindIndex(r => ((ProductionTaskCreationItem)r.DataBoundItem).NomenclatureId == 2), "0");
+            UiThread.Find<Button>(sentView).PerformClick();
+            sentView.Close();
+            await run;
             Assert.Null(sent.Result);
             Assert.Equal("План по «Масло» нельзя уменьшить или удалить: задание уже отправлено (было 5)", sentView.Shown.Last());
-        }
+        });
 
         [Fact]
         public void SendChecksGiveOneMessagePerField()

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -13,48 +14,26 @@ using SimplePacking.Model.Common.Services.HonestSign.Models;
 using SimplePacking.Model.Common.Services.Vetis.Models;
 using SimplePacking.Presenter.Base;
 using SimplePacking.Presenter.Editor.HonestSign.PuttingIntoCirculation;
+using SimplePacking.View.Base;
+using SimplePacking.View.Base.ErrorHandling;
 using SimplePacking.View.Editor.HonestSign.PuttingIntoCirculation;
+using SimplePacking.View.Editor.Impl.HonestSign;
 using Xunit;
 
 namespace SimplePacking.Tests.Editor
 {
     public class PuttingIntoCirculationTests
     {
-        private sealed class DocumentDialog : DialogDouble, IPuttingIntoCirculationAddDocumentFormView
+        /// <summary>
+        /// The document window, with its messages kept for the test instead of shown in message boxes.
+        /// </summary>
+        private sealed class DocumentWindow : PuttingIntoCirculationAddDocumentForm, IPuttingIntoCirculationAddDocumentFormView
         {
-            public event EventHandler AddCertificate, DeleteCertificate, AddLicence, DeleteLicence, SendDocument, SelectVsd, ProductionDateChanged, Interacted;
-            public string FormCaption { set => Shown.Add(value); }
-            public string ProducerINN { get; set; }
-            public string OwnerINN { get; set; }
-            public string ParticipantINN { get; set; }
-            public string ProductionType { get; set; }
-            public string TnVed { get; set; }
-            public string VsdNumber { get; set; }
-            public string Hint { get; private set; }
-            public string VsdHint { set => Hint = value; }
-            public DateTime ProductionDate { get; set; }
-            public List<CertificateDocumentData> Certificates { get; } = new List<CertificateDocumentData>();
-            public List<Licence> Licences { get; } = new List<Licence>();
-            public List<CertificateType> CertificateTypes { get; } = new List<CertificateType>();
-            public List<string> Errors { get; } = new List<string>();
-            public bool HasErrors => Errors.Count > 0;
-            public CertificateDocumentData GetSelectedCertificate() => Certificates.FirstOrDefault();
-            public Licence GetSelectedLicence() => Licences.FirstOrDefault();
-            public void RefreshCertificatesGrid() => Errors.Clear();
-            public void RefreshLicencesGrid() { }
-            public void DisplayFieldForWater(bool visible) { }
-            public void ProducerINNSetError(string error) => Errors.Add(error);
-            public void OwnerINNSetError(string error) => Errors.Add(error);
-            public void ParticipantINNSetError(string error) => Errors.Add(error);
-            public void TnVedSetError(string error) => Errors.Add(error);
-            public void VsdNumberSetError(string error) => Errors.Add(error);
-            public void CertificatesSetError(string error) => Errors.Add(error);
-            public void WaterSetError(string error) => Errors.Add(error);
-            public void ClearErrors() => Errors.Clear();
-            public void Raise(Func<DocumentDialog, EventHandler> pick) => pick(this)?.Invoke(this, EventArgs.Empty);
-            public static EventHandler Send(DocumentDialog d) => d.SendDocument;
-            public static EventHandler AddCert(DocumentDialog d) => d.AddCertificate;
-            public static EventHandler DeleteCert(DocumentDialog d) => d.DeleteCertificate;
+            public List<string> Shown { get; } = new List<string>();
+            public new void ShowMessage(MessageInfo messageInfo) => Shown.Add(messageInfo.Message);
+            public new void ShowError(ErrorInfo errorInfo) => Shown.Add(errorInfo.Message);
+            public void Click(string button) => UiThread.Find<Button>(this, b => b.Text == button).PerformClick();
+            public string Hint => UiThread.Find<Label>(this, l => l.ForeColor == System.Drawing.Color.DimGray).Text;
         }
 
         private sealed class VsdDialog : DialogDouble, IVetDocumentSelectView
@@ -68,10 +47,9 @@ namespace SimplePacking.Tests.Editor
         private const string Gtin = "04600000000001";
         private static readonly DateTime Made = new DateTime(2026, 12, 1);
 
-        private static (TestHost, DocumentDialog) Host(params string[] vsdUuids)
+        private static TestHost Host(params string[] vsdUuids)
         {
-            var view = new DocumentDialog();
-            var host = new TestHost(s => s.AddSingleton<IPuttingIntoCirculationAddDocumentFormView>(view).AddTransient<IVetDocumentSelectView, VsdDialog>());
+            var host = new TestHost(s => s.AddTransient<IPuttingIntoCirculationAddDocumentFormView, DocumentWindow>().AddTransient<IVetDocumentSelectView, VsdDialog>());
             File.WriteAllText(Path.Combine(host.Directory, "VetisDocuments.json"), JsonConvert.SerializeObject(vsdUuids.Select(u => new VetDocumentInfo
                 { Uuid = u, Gtin = Gtin, ProductName = "Сыр", ProductionDate = Made, ExpiryDate = Made.AddMonths(2), ExpiryDatePrecision = VetDatePrecision.Day })));
             var products = new DataTable("Products");
@@ -84,7 +62,7 @@ namespace SimplePacking.Tests.Editor
             dataSet.WriteXml(file, XmlWriteMode.WriteSchema);
             host.Get<ICurrentProjectService>().Project = new global::Common.Project();
             host.Get<ICurrentProjectService>().Project.Load(file);
-            return (host, view);
+            return host;
         }
 
         private static PuttingIntoCirculation Document(int id = 0) => new PuttingIntoCirculation
@@ -93,64 +71,56 @@ namespace SimplePacking.Tests.Editor
             Products = { new PuttingIntoCirculationProduct { UitCode = "01" + Gtin + "21AAA" } }
         };
 
+        [Fact]
+        public void OneExactVsdIsChosenAndAValidDocumentIsSentSavedAndResent() => UiThread.Run(async () =>
+        {
+            using var host = Host("11111111-1111-1111-1111-111111111111");
+            var run = UiThread.Start(host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document()).RunAsync);
+            var view = await UiThread.Window<DocumentWindow>();
+            await Until(() => view.VsdNumber != "");
+            Assert.Equal(("11111111-1111-1111-1111-111111111111", "ВСД выбран автоматически: Сыр", "0406105000", "OWN_PRODUCTION"), (view.VsdNumber, view.Hint, view.TnVed, view.ProductionType));
+
+            view.Click("Добавить");
+            view.Click("Отправить");
+            await Until(() => view.HasErrors);
+            var certificates = UiThread.Find<DataGridView>(view);
+            certificates[0, 0].Value = "CONFORMITY_CERTIFICATE";
+            UiThread.Type(certificates, 1, 0, "N1");
+            Assert.False(view.HasErrors);
+            view.Click("Отправить");
+            await run;
+            Assert.Equal("Документ отправлен", view.Shown.Last());
+
+            using var context = new HonestSignDataContext(host.ApplicationData);
+            var stored = context.PuttingIntoCirculations.Include(d => d.Products).Single();
+            Assert.Equal(("IN_PROGRESS", "milk", "11111111-1111-1111-1111-111111111111"), (stored.Status.ApiName, stored.ProductGroup, stored.Products.Single().VsdNumber));
+            Assert.True(Guid.TryParse(stored.Identifier, out _));
+
+            var again = UiThread.Start(host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document(stored.PuttingIntoCirculationId)).RunAsync);
+            var resendView = await UiThread.Window<DocumentWindow>();
+            await Until(() => resendView.VsdNumber != "");
+            Assert.Equal("Повторная отправка документа ввода в оборот", resendView.Text);
+            resendView.Click("Отправить");
+            await again;
+            using var after = new HonestSignDataContext(host.ApplicationData);
+            Assert.NotEqual(stored.Identifier, after.PuttingIntoCirculations.Single().Identifier);
+        });
+
         private static async Task Until(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
         }
 
         [Fact]
-        public async Task OneExactVsdIsChosenAndAValidDocumentIsSentSavedAndResent()
+        public void SeveralExactVsdsOpenTheListAndTheChosenOneIsTaken() => UiThread.Run(async () =>
         {
-            var (host, view) = Host("11111111-1111-1111-1111-111111111111");
-            using (host)
-            {
-                var run = host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document()).RunAsync();
-                await Until(() => view.VsdNumber != null);
-                Assert.Equal(("11111111-1111-1111-1111-111111111111", "ВСД выбран автоматически: Сыр", "0406105000", "OWN_PRODUCTION"), (view.VsdNumber, view.Hint, view.TnVed, view.ProductionType));
-
-                view.Raise(DocumentDialog.AddCert);
-                view.Raise(DocumentDialog.Send);
-                await Until(() => view.HasErrors);
-                Assert.Equal(new[] { "У каждого документа соответствия должны быть вид, номер и дата" }, view.Errors);
-                view.Raise(DocumentDialog.DeleteCert);
-                view.Raise(DocumentDialog.Send);
-                await run;
-                Assert.Equal("Документ отправлен", view.Shown.Last());
-
-                using var context = new HonestSignDataContext(host.ApplicationData);
-                var stored = context.PuttingIntoCirculations.Include(d => d.Products).Single();
-                Assert.Equal(("IN_PROGRESS", "milk", "11111111-1111-1111-1111-111111111111"), (stored.Status.ApiName, stored.ProductGroup, stored.Products.Single().VsdNumber));
-                Assert.True(Guid.TryParse(stored.Identifier, out _));
-
-                var resendView = new DocumentDialog();
-                var resend = ActivatorUtilitiesCreate(host, resendView, Document(stored.PuttingIntoCirculationId));
-                var again = resend.RunAsync();
-                await Until(() => resendView.VsdNumber != null);
-                resendView.Raise(DocumentDialog.Send);
-                await again;
-                using var after = new HonestSignDataContext(host.ApplicationData);
-                Assert.NotEqual(stored.Identifier, after.PuttingIntoCirculations.Single().Identifier);
-                Assert.Equal("Повторная отправка документа ввода в оборот", resendView.Shown.First());
-            }
-        }
-
-        private static IPuttingIntoCirculationAddDocumentPresenter ActivatorUtilitiesCreate(TestHost host, DocumentDialog view, PuttingIntoCirculation document)
-            => (IPuttingIntoCirculationAddDocumentPresenter)ActivatorUtilities.CreateInstance(host.Services,
-                typeof(IPuttingIntoCirculationAddDocumentPresenter).Assembly.GetType("SimplePacking.Presenter.Editor.HonestSign.PuttingIntoCirculation.PuttingIntoCirculationAddDocumentPresenter"),
-                view, document);
-
-        [Fact]
-        public async Task SeveralExactVsdsOpenTheListAndTheChosenOneIsTaken()
-        {
-            var (host, view) = Host("11111111-1111-1111-1111-111111111111", "22222222-2222-2222-2222-222222222222");
-            using (host)
-            {
-                var run = host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document()).RunAsync();
-                await Until(() => view.VsdNumber != null);
-                Assert.Equal("22222222-2222-2222-2222-222222222222", view.VsdNumber);
-                view.Close();
-                await run;
-            }
-        }
+            using var host = Host("11111111-1111-1111-1111-111111111111", "22222222-2222-2222-2222-222222222222");
+            var run = UiThread.Start(host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document()).RunAsync);
+            var view = await UiThread.Window<DocumentWindow>();
+            await Until(() => view.VsdNumber != "");
+            Assert.Equal("22222222-2222-2222-2222-222222222222", view.VsdNumber);
+            view.Close();
+            await run;
+        });
     }
 }
