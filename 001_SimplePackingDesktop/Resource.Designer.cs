@@ -17,7 +17,6 @@ namespace SimplePackingDesktop
         internal static string Menu_PackingList => ResourceManager.GetString("Menu_PackingList", Culture);
         internal static string Menu_BoxPackingList => ResourceManager.GetString("Menu_BoxPackingList", Culture);
         internal static string Menu_PalletPackingList => ResourceManager.GetString("Menu_PalletPackingList", Culture);
-        internal static string Error_Title => ResourceManager.GetString("Error_Title", Culture);
         internal static string Exchange_Title => ResourceManager.GetString("Exchange_Title", Culture);
         internal static string Exchange_Sync => ResourceManager.GetString("Exchange_Sync", Culture);
         internal static string Exchange_Settings => ResourceManager.GetString("Exchange_Settings", Culture);

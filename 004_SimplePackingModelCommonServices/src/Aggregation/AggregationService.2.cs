@@ -162,34 +162,34 @@ internal partial class AggregationService : IAggregationService
     /// Throws when the file lacks a table or column of the statistics model; a file made before
     /// OrderCode existed is upgraded by the order-code migration first.
     /// </summary>
-    private static async Task EnsureStatisticsSchemaCompatibleAsync(string sourceConnectionString, CancellationToken cancellationToken)
+    private static async Task EnsureStatisticsSchemaCompatibleAsync( string sourceConnectionString, CancellationToken cancellationToken)
     {
-        using (var dataContext = new StatisticsDataContext(sourceConnectionString))
+        using (var dataContext = new StatisticsDataContext( sourceConnectionString))
         {
             var connection = dataContext.Database.GetDbConnection();
-            await connection.OpenAsync(cancellationToken);
-            foreach (var entityType in new[] { typeof(AggregationPallet), typeof(AggregationBox), typeof(AggregationPortion) }.Select(dataContext.Model.FindEntityType))
+            await connection.OpenAsync( cancellationToken);
+            foreach (var entityType in new[] { typeof( AggregationPallet), typeof( AggregationBox), typeof( AggregationPortion) }.Select( dataContext.Model.FindEntityType))
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = "SELECT name FROM pragma_table_info(@table)";
                 var parameter = command.CreateParameter();
                 parameter.ParameterName = "@table";
                 parameter.Value = entityType.GetTableName();
-                command.Parameters.Add(parameter);
-                var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                using (var reader = await command.ExecuteReaderAsync(cancellationToken))
-                    while (await reader.ReadAsync(cancellationToken))
-                        columns.Add(reader.GetString(0));
+                command.Parameters.Add( parameter);
+                var columns = new HashSet< string>( StringComparer.OrdinalIgnoreCase);
+                using (var reader = await command.ExecuteReaderAsync( cancellationToken))
+                    while (await reader.ReadAsync( cancellationToken))
+                        columns.Add( reader.GetString( 0));
 
-                var missing = entityType.GetProperties().Select(p => p.GetColumnName())
-                    .Where(c => !columns.Contains(c) && !(columns.Count > 0 && c == nameof(AggregationPortion.OrderCode)))
+                var missing = entityType.GetProperties().Select( p => p.GetColumnName())
+                    .Where( c => ! columns.Contains( c) && ! ( columns.Count > 0 && c == nameof( AggregationPortion.OrderCode)))
                     .ToList();
                 if (missing.Count > 0)
-                    throw new InvalidOperationException($"Incompatible statistics file: {entityType.GetTableName()} lacks {string.Join(", ", missing)}");
+                    throw new InvalidOperationException( $"Incompatible statistics file: {entityType.GetTableName()} lacks {string.Join( ", ", missing)}");
             }
 
-            if (await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync(dataContext, cancellationToken))
-                await AggregationPortionsOrderCodeSchema.MigrateAsync(dataContext, cancellationToken);
+            if (await AggregationPortionsOrderCodeSchema.IsMigrationRequiredAsync( dataContext, cancellationToken))
+                await AggregationPortionsOrderCodeSchema.MigrateAsync( dataContext, cancellationToken);
         }
     }
 

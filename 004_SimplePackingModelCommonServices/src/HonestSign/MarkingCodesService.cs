@@ -46,11 +46,11 @@ namespace SimplePacking.Model.Common.Services.HonestSign
         /// </summary>
         public async Task UpdateLastPrintedMcCodeForGtinAsync(string code, CancellationToken cancellationToken)
         {
-            if (code == null || code.Length < 16 || !code.StartsWith("01", StringComparison.Ordinal))
+            var gtin = ProductGroupResolver.GtinOfCode(code);
+            if (gtin == null)
                 return;
 
             using var dataContext = new StatisticsDataContext(_applicationData);
-            var gtin = code.Substring(2, 14);
             var pointer = await dataContext.LastPrintedMarkingCodes.FirstOrDefaultAsync(p => p.Gtin == gtin, cancellationToken);
             if (pointer == null)
                 dataContext.LastPrintedMarkingCodes.Add(new LastPrintedMarkingCode { Gtin = gtin, Code = code });
@@ -108,10 +108,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign
                 foreach (var code in codes.Where(c => !string.IsNullOrWhiteSpace(c?.Code)))
                 {
                     if (!known.Add(code.Code))
-                    {
-                        result.SkippedCodes++;
                         continue;
-                    }
 
                     dataContext.Codes.Add(new Code { Value = code.Code, Gtin = code.Gtin, BulkIssueOrderId = code.BulkIssueOrderId, ExpirationDate = code.ExpirationDate });
                     result.AddedCodes++;

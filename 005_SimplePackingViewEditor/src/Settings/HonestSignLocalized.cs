@@ -1,5 +1,3 @@
-using SimplePacking.Model.Common.Services.HonestSign.Models;
-
 namespace SimplePacking.View.Editor.Settings
 {
     /// <summary>
@@ -7,10 +5,6 @@ namespace SimplePacking.View.Editor.Settings
     /// </summary>
     public class HonestSignProductGroupLocalized
     {
-        public HonestSignProductGroup ProductGroup { get; set; }
-        public string DisplayName { get; set; }
-
-        public override string ToString() => DisplayName;
     }
 
     /// <summary>
@@ -18,9 +12,5 @@ namespace SimplePacking.View.Editor.Settings
     /// </summary>
     public class HonestSignCertificateLocalized
     {
-        public string Thumbprint { get; set; }
-        public string DisplayName { get; set; }
-
-        public override string ToString() => DisplayName;
     }
 }

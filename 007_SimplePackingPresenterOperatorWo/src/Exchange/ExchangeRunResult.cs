@@ -1,5 +1,3 @@
-using FluentResults;
-
 namespace SimplePacking.Presenter.OperatorWorkplace.Exchange;
 
 public enum ExchangeRunStatus
@@ -23,13 +21,12 @@ public enum ExchangeSkipReason
 public class ExchangeRunResult
 {
     private ExchangeRunResult(ExchangeRunStatus status, DateTime? completedAtUtc = null, ExchangeSkipReason skipReason = ExchangeSkipReason.None,
-        bool aggregationCleanedUp = false, IReadOnlyList<IError>? errors = null)
+        bool aggregationCleanedUp = false)
     {
         Status = status;
         CompletedAtUtc = completedAtUtc;
         SkipReason = skipReason;
         AggregationCleanedUp = aggregationCleanedUp;
-        Errors = errors ?? Array.Empty<IError>();
     }
 
     public ExchangeRunStatus Status { get; }
@@ -40,7 +37,6 @@ public class ExchangeRunResult
     /// Unclosed boxes or pallets left the station with its statistics.
     /// </summary>
     public bool AggregationCleanedUp { get; }
-    public IReadOnlyList<IError> Errors { get; }
 
     public static ExchangeRunResult Completed(DateTime completedAtUtc, bool aggregationCleanedUp)
         => new ExchangeRunResult(ExchangeRunStatus.Completed, completedAtUtc, aggregationCleanedUp: aggregationCleanedUp);
@@ -49,8 +45,8 @@ public class ExchangeRunResult
 
     public static ExchangeRunResult Cancelled() => new ExchangeRunResult(ExchangeRunStatus.Cancelled);
 
-    public static ExchangeRunResult Failed(IReadOnlyList<IError> errors, bool aggregationCleanedUp)
-        => new ExchangeRunResult(ExchangeRunStatus.Failed, aggregationCleanedUp: aggregationCleanedUp, errors: errors);
+    public static ExchangeRunResult Failed(bool aggregationCleanedUp)
+        => new ExchangeRunResult(ExchangeRunStatus.Failed, aggregationCleanedUp: aggregationCleanedUp);
 }
 
 /// <summary>

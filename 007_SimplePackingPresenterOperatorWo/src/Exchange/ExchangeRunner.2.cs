@@ -81,6 +81,6 @@ public partial class ExchangeRunner
             interaction.ShowError(ErrorTranslator.Translate(error));
         }
 
-        return ExchangeRunResult.Failed(errors, cleanedUp);
+        return ExchangeRunResult.Failed(cleanedUp);
     }
 }

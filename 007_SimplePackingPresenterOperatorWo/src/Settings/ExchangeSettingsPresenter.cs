@@ -5,10 +5,6 @@ using SimplePacking.View.OperatorWorkplace.Settings;
 
 namespace SimplePacking.Presenter.OperatorWorkplace.Settings;
 
-public interface IExchangeSettingsPresenter : IPresenter
-{
-}
-
 /// <summary>
 /// Keeps the exchange mode and directory in the ExchangeSettings the runner reads.
 /// </summary>

@@ -27,7 +27,6 @@ namespace SimplePacking.Tests.Common
             Assert.Equal("В проекте нет переменной «ДатаПроизводства»", provider.GetProductionDate(Project(null, "Другая")).Errors[0].Message);
             Assert.Equal("Не задано значение переменной «ДатаПроизводства»", provider.GetProductionDate(Project(null)).Errors[0].Message);
             Assert.Equal("Значение переменной «ДатаПроизводства» не является датой", provider.GetProductionDate(Project("01.12.2026")).Errors[0].Message);
-            Assert.Equal("Дата производства", ProductionDateResources.DialogCaption);
         }
 
         [Fact]

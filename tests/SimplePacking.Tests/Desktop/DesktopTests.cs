@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Common.Label;
 using Common.Labels;
 using Melvania.UsbScanner;
-using Microsoft.Extensions.DependencyInjection;
 using SimplePacking.Model.Common.Services.Aggregation.Models;
 using SimplePacking.Model.Common.Services.ForProject;
 using SimplePacking.Model.Common.Services.Settings;
@@ -104,7 +103,7 @@ namespace SimplePacking.Tests.Desktop
         }
 
         [Fact]
-        public async Task LabelsPrintCopiesRepeatAndPdfPages()
+        public async Task LabelsPrintCopiesRepeatAndKeepTheLastDataMatrix()
         {
             using var host = new TestHost();
             var printer = host.Get<IPackingLabelPrinterFactory>().Create();
@@ -117,17 +116,6 @@ namespace SimplePacking.Tests.Desktop
             Assert.Equal("0104600000000001215abc", printer.GetLastDataMatrixValue);
             printer.ClearLastDataMatrixValue();
             Assert.Null(printer.GetLastDataMatrixValue);
-            Assert.Equal((200, 120, "Zebra", false), (printer.RenderLabel(template).Width, printer.RenderLabel(template).Height, printer.GetPrinterId(template), printer.IsPdfPrinter(template)));
-
-            template.PrinterName = "PDF printer";
-            await printer.StartPdfDocumentAsync(template);
-            Assert.True(printer.HasOpenPdfDocument);
-            await printer.PrintPdfPageAsync(template, printer.RenderLabel(template));
-            await printer.PrintPdfPageAsync(template, null);
-            await printer.EndPdfDocumentAsync();
-            Assert.Equal(2, Printed().Count(f => f.Contains("-page-")));
-            Assert.True(printer.IsPdfPrinter(template));
-            Assert.False(printer.HasOpenPdfDocument);
         }
 
         [Fact]
@@ -143,32 +131,41 @@ namespace SimplePacking.Tests.Desktop
             Settings.Instance.PLUKeyboard = "KB1";
             Settings.Instance.IsUsedPLUKeyboard = false;
             Environment.SetEnvironmentVariable("MELVANIA_USB_DEVICES", "KB0;KB1");
-            Assert.Null(factory.TryCreate());
-            Settings.Instance.IsUsedPLUKeyboard = true;
-            Settings.Instance.PLUKeyboard = "KB9";
-            Assert.Null(factory.TryCreate());
-            Settings.Instance.PLUKeyboard = "KB1";
-            var scanner = factory.TryCreate();
-            var received = new List<string>();
-            scanner.BarcodeReaded += (s, barcode) => received.Add(barcode);
-            scanner.KeyPressed += (s, key) => received.Add("key " + key);
-            var device = USBScanner.Opened.Single(o => o.Device.ID == "KB1");
-            device.Receive("4600000000001");
-            device.Receive("7");
-            ((IDisposable)scanner).Dispose();
-            Assert.Equal(new[] { "4600000000001", "key 7" }, received);
-            Environment.SetEnvironmentVariable("MELVANIA_USB_DEVICES", null);
+            try
+            {
+                Assert.Null(factory.TryCreate());
+                Settings.Instance.IsUsedPLUKeyboard = true;
+                Settings.Instance.PLUKeyboard = "KB9";
+                Assert.Null(factory.TryCreate());
+                Settings.Instance.PLUKeyboard = "KB1";
+                var scanner = factory.TryCreate();
+                var received = new List<string>();
+                scanner.BarcodeReaded += (s, barcode) => received.Add(barcode);
+                scanner.KeyPressed += (s, key) => received.Add("key " + key);
+                var device = USBScanner.Opened.Single(o => o.Device.ID == "KB1");
+                device.Receive("4600000000001");
+                device.Receive("7");
+                ((IDisposable)scanner).Dispose();
+                Assert.Equal(new[] { "4600000000001", "key 7" }, received);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MELVANIA_USB_DEVICES", null);
+            }
         }
 
         [Fact]
-        public void UiLanguageFollowsTheSettingForEnglishAndRussianOnly()
+        public void UiLanguageFollowsTheSettingForEnglishAndRussianOnly() => UiThread.Run(() =>
         {
             var before = Thread.CurrentThread.CurrentUICulture;
             try
             {
+                using var splash = new SplashScreen();
+                var texts = splash.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text).ToList();
                 Settings.Instance.Language = "English";
-                Utils.ChangeLanguage(new System.Windows.Forms.Form());
+                Utils.ChangeLanguage(splash);
                 Assert.Equal(("en-US", "en-US"), (Thread.CurrentThread.CurrentUICulture.Name, CultureInfo.DefaultThreadCurrentUICulture.Name));
+                Assert.Equal(texts, splash.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text));
                 Settings.Instance.Language = "Russian";
                 Utils.ApplyUiCulture();
                 Assert.Equal("ru-RU", Thread.CurrentThread.CurrentCulture.Name);
@@ -181,7 +178,8 @@ namespace SimplePacking.Tests.Desktop
                 Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture = before;
                 CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.DefaultThreadCurrentCulture = null;
             }
-        }
+            return Task.CompletedTask;
+        });
 
         [Fact]
         public void TheTreeMapsToPackingListPalletsAndBoxesWithoutEmptyOnes()

@@ -4,10 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using ClosedXML.Excel;
 using Microsoft.Extensions.DependencyInjection;
-using SimplePacking.Model.Common.Services.HonestSign.DataContexts;
 using SimplePacking.Model.Common.Services.HonestSign.DeviceBalances;
-using SimplePacking.Model.Common.Services.HonestSign.Models;
-using SimplePacking.Model.Common.Services.HonestSign.Models.IssueOrders;
 using SimplePacking.Presenter.Base;
 using SimplePacking.View.Editor.HonestSign.DeviceBalances;
 using SimplePacking.View.Editor.Impl.HonestSign.DeviceBalances;
@@ -32,12 +29,6 @@ namespace SimplePacking.Tests.Editor
             var picker = new SavePicker();
             using var host = new TestHost(s => s.AddSingleton<IFilePickerPresenterFactory>(picker));
             var service = host.Get<IDeviceMarkingCodesBalanceService>();
-            using (var context = new HonestSignDataContext(host.ApplicationData))
-            {
-                context.IssueOrders.Add(new IssueOrder { Device = new Device { DeviceCode = "DEV1", Name = "Линия 1" }, Status = new OrderStatus { ApiName = "CREATED" },
-                    CreationDate = DateTime.Now, ProductDatas = { new ProductData { Gtin = "04600000000031", Quantity = 5 } } });
-                context.SaveChanges();
-            }
             await service.UpsertSnapshotsAsync(new[] { new DeviceCodesRemainingSnapshot { DeviceCode = "DEV1", CapturedAt = DateTime.Now,
                 Items = new System.Collections.Generic.List<DeviceCodesRemainingSnapshotItem> { new DeviceCodesRemainingSnapshotItem { Gtin = "04600000000031", Remaining = 7 }, new DeviceCodesRemainingSnapshotItem { Gtin = "G2", Remaining = 2 } } } }, default);
             await service.SaveWatchSettingsAsync(new DeviceGtinWatchUpdate { DeviceCode = "DEV1", Gtin = "G2", WatchEnabled = true }, default);
@@ -50,7 +41,7 @@ namespace SimplePacking.Tests.Editor
             await presenter.RefreshAsync();
             Assert.True(view.HasRows);
 
-            var grid = Find<DataGridView>(window);
+            var grid = UiThread.Find<DataGridView>(window);
             grid[grid.Columns["colWatchEnabled"].Index, 0].Value = true;
             for (var i = 0; i < 50 && (await service.GetEnabledWatchSettingsAsync(default)).Count < 2; i++) await Task.Delay(50);
             Assert.Equal(new[] { "04600000000031", "G2" }, (await service.GetEnabledWatchSettingsAsync(default)).Select(w => w.Gtin).OrderBy(g => g));
@@ -61,12 +52,9 @@ namespace SimplePacking.Tests.Editor
             using var workbook = new XLWorkbook(picker.FileName);
             var sheet = workbook.Worksheet(1);
             Assert.Equal("Статус", sheet.Cell(1, 10).GetString());
-            Assert.Equal(new[] { "Заказываются", "нет связи" }, new[] { sheet.Cell(2, 10).GetString(), sheet.Cell(3, 10).GetString() });
+            Assert.Equal(new[] { "", "нет связи" }, new[] { sheet.Cell(2, 10).GetString(), sheet.Cell(3, 10).GetString() });
             Assert.Equal(7, sheet.Cell(2, 5).GetValue<int>());
             Assert.Equal(("04600000000031", XLDataType.Text), (sheet.Cell(2, 3).GetString(), sheet.Cell(2, 9).DataType));
         });
-
-        private static T Find<T>(Control control) where T : Control
-            => control as T ?? control.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
     }
 }

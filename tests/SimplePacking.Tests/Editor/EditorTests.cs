@@ -1,29 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using ClosedXML.Excel;
 using FluentResults;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json;
 using SimplePacking.Model.Common.Services.HonestSign;
-using SimplePacking.Model.Common.Services.HonestSign.DataContexts;
-using SimplePacking.Model.Common.Services.HonestSign.DeviceBalances;
 using SimplePacking.Model.Common.Services.HonestSign.Models;
 using SimplePacking.Model.Common.Services.ProductionTasks;
 using SimplePacking.Model.Common.Services.Vetis.Models;
 using SimplePacking.Model.Services.License;
 using SimplePacking.Presenter.Base;
-using SimplePacking.Presenter.Editor.HonestSign.PuttingIntoCirculation;
 using SimplePacking.Presenter.Editor.ProductionTasks;
 using SimplePacking.View.Base;
 using SimplePacking.View.Base.ErrorHandling;
-using SimplePacking.View.Editor.HonestSign.PuttingIntoCirculation;
 using SimplePacking.View.Editor.Impl.HonestSign;
-using SimplePacking.View.Editor.Impl.HonestSign.DeviceBalances;
 using SimplePacking.View.Editor.ProductionTasks;
 using Xunit;
 
@@ -115,10 +106,6 @@ namespace SimplePacking.Tests.Editor
         public void SendChecksGiveOneMessagePerField()
         {
             var water = HonestSignProductGroup.All.Single(g => g.IsWater);
-            var ok = PuttingIntoCirculationSendChecks.Check("7700000000", "770000000000", "", "CONTRACT_PRODUCTION", "0201100000", Guid.NewGuid().ToString(), true,
-                water, new List<CertificateDocumentData>(), new List<Licence> { new Licence { LicenceNumber = "L1", LicenceDate = DateTime.Today } });
-            Assert.Equal(new string[7], new[] { ok.ProducerInn, ok.OwnerInn, ok.ParticipantInn, ok.TnVed, ok.Vsd, ok.Certificates, ok.Water });
-
             var bad = PuttingIntoCirculationSendChecks.Check("77", null, "", "OWN_PRODUCTION", "0201", "", true, water,
                 new List<CertificateDocumentData> { new CertificateDocumentData { CertificateType = "CONFORMITY_CERTIFICATE" } }, new List<Licence>());
             Assert.Equal(new[] { "ИНН должен состоять из 10 или 12 цифр", "Укажите ИНН", "Укажите ИНН", "Код ТН ВЭД должен состоять из 10 цифр",

@@ -19,7 +19,6 @@ using SimplePacking.Model.OperatorWorkplace.Services.ForProject;
 using SimplePacking.Model.OperatorWorkplace.Services.Signing;
 using SimplePacking.Presenter.Base;
 using SimplePacking.Presenter.OperatorWorkplace.Exchange;
-using SimplePacking.Presenter.OperatorWorkplace.Settings;
 using SimplePacking.View.Base;
 using SimplePacking.View.Base.ErrorHandling;
 using SimplePacking.View.OperatorWorkplace.Exchange;

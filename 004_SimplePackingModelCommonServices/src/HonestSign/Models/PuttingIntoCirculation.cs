@@ -94,23 +94,21 @@ namespace SimplePacking.Model.Common.Services.HonestSign.Models
     /// </summary>
     public class HonestSignProductGroup
     {
-        public HonestSignProductGroup(string apiName, string name, bool isWater = false)
+        public HonestSignProductGroup(string apiName, bool isWater = false)
         {
             ApiName = apiName;
-            Name = name;
             IsWater = isWater;
         }
 
         public string ApiName { get; }
-        public string Name { get; }
         public bool IsWater { get; }
 
         public static IReadOnlyList<HonestSignProductGroup> All { get; } = new[]
         {
-            new HonestSignProductGroup("milk", "Молочная продукция"),
-            new HonestSignProductGroup("water", "Упакованная вода", isWater: true),
-            new HonestSignProductGroup("petfood", "Корма для животных"),
-            new HonestSignProductGroup("meat", "Мясная продукция"),
+            new HonestSignProductGroup("milk"),
+            new HonestSignProductGroup("water", isWater: true),
+            new HonestSignProductGroup("petfood"),
+            new HonestSignProductGroup("meat"),
         };
     }
 }

@@ -9,7 +9,6 @@ namespace SimplePacking.Model.Common.Services.HonestSign.Models.IssueOrders
     public class IssueOrder
     {
         public int IssueOrderId { get; set; }
-        public int? DeviceId { get; set; }
         public Device Device { get; set; }
         public OrderStatus Status { get; set; }
         public DateTime CreationDate { get; set; }

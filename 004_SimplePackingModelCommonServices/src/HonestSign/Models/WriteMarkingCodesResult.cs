@@ -1,0 +1,7 @@
+namespace SimplePacking.Model.Common.Services.HonestSign.Models
+{
+    public class WriteMarkingCodesResult
+    {
+        public int AddedCodes { get; set; }
+    }
+}

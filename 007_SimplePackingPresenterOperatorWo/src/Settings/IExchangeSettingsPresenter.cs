@@ -1,0 +1,7 @@
+using SimplePacking.Presenter.Base;
+
+namespace SimplePacking.Presenter.OperatorWorkplace.Settings;
+
+public interface IExchangeSettingsPresenter : IPresenter
+{
+}

@@ -1,0 +1,7 @@
+namespace SimplePacking.View.OperatorWorkplace.ValidationByBarcodeScanner;
+
+public enum ValidationByBarcodeScannerEnum
+{
+    Cancelled,
+    Validated
+}
