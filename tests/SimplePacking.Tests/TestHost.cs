@@ -98,10 +98,14 @@ namespace SimplePacking.Tests
             return started.Task.Unwrap();
         }
 
+        public static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
+        }
+
         public static async Task<T> Window<T>() where T : Form
         {
-            for (var i = 0; i < 100 && !Application.OpenForms.OfType<T>().Any(f => f.Visible); i++)
-                await Task.Delay(50);
+            await Until(() => Application.OpenForms.OfType<T>().Any(f => f.Visible));
             return Application.OpenForms.OfType<T>().First(f => f.Visible);
         }
 

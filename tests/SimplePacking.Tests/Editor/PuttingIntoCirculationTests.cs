@@ -77,12 +77,12 @@ namespace SimplePacking.Tests.Editor
             using var host = Host("11111111-1111-1111-1111-111111111111");
             var run = UiThread.Start(host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document()).RunAsync);
             var view = await UiThread.Window<DocumentWindow>();
-            await Until(() => view.VsdNumber != "");
+            await UiThread.Until(() => view.VsdNumber != "");
             Assert.Equal(("11111111-1111-1111-1111-111111111111", "ВСД выбран автоматически: Сыр", "0406105000", "OWN_PRODUCTION"), (view.VsdNumber, view.Hint, view.TnVed, view.ProductionType));
 
             view.Click("Добавить");
             view.Click("Отправить");
-            await Until(() => view.HasErrors);
+            await UiThread.Until(() => view.HasErrors);
             var certificates = UiThread.Find<DataGridView>(view);
             certificates[0, 0].Value = "CONFORMITY_CERTIFICATE";
             UiThread.Type(certificates, 1, 0, "N1");
@@ -98,7 +98,7 @@ namespace SimplePacking.Tests.Editor
 
             var again = UiThread.Start(host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document(stored.PuttingIntoCirculationId)).RunAsync);
             var resendView = await UiThread.Window<DocumentWindow>();
-            await Until(() => resendView.VsdNumber != "");
+            await UiThread.Until(() => resendView.VsdNumber != "");
             Assert.Equal("Повторная отправка документа ввода в оборот", resendView.Text);
             resendView.Click("Отправить");
             await again;
@@ -106,18 +106,13 @@ namespace SimplePacking.Tests.Editor
             Assert.NotEqual(stored.Identifier, after.PuttingIntoCirculations.Single().Identifier);
         });
 
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
-        }
-
         [Fact]
         public void SeveralExactVsdsOpenTheListAndTheChosenOneIsTaken() => UiThread.Run(async () =>
         {
             using var host = Host("11111111-1111-1111-1111-111111111111", "22222222-2222-2222-2222-222222222222");
             var run = UiThread.Start(host.Get<IPresentersFactory>().CreatePresenter<IPuttingIntoCirculationAddDocumentPresenter>(Document()).RunAsync);
             var view = await UiThread.Window<DocumentWindow>();
-            await Until(() => view.VsdNumber != "");
+            await UiThread.Until(() => view.VsdNumber != "");
             Assert.Equal("22222222-2222-2222-2222-222222222222", view.VsdNumber);
             view.Close();
             await run;
