@@ -64,8 +64,8 @@ namespace SimplePackingDesktop
             if (cultureInfo == null)
                 return;
 
-            // Resources come from the resx of the passed control's type. All descendants are
-            // looked up there by Name, including controls inside nested user controls.
+            // Resources come from the resx of the passed control's type. Descendants are looked up
+            // there by Name; controls inside a nested user control come from that user control's resx.
             var resources = new ComponentResourceManager(control.GetType());
             ApplyResource(control, cultureInfo, resources);
         }
@@ -89,7 +89,9 @@ namespace SimplePackingDesktop
             foreach (Control c in control.Controls)
             {
                 componentResourceManager.ApplyResources(c, c.Name, cultureInfo);
-                ApplyResource(c, cultureInfo, componentResourceManager);
+                ApplyResource(c, cultureInfo, c is System.Windows.Forms.UserControl
+                    ? new ComponentResourceManager(c.GetType())
+                    : componentResourceManager);
             }
         }
 

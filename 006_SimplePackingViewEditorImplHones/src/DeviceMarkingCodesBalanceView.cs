@@ -70,7 +70,7 @@ namespace SimplePacking.View.Editor.Impl.HonestSign.DeviceBalances
         /// </summary>
         public DeviceMarkingCodesBalanceView()
         {
-            if (!DesignMode)
+            if (LicenseManager.UsageMode != LicenseUsageMode.Designtime)
             {
                 throw new InvalidOperationException();
             }
