@@ -96,7 +96,7 @@ namespace SimplePackingDesktop
         }
 
         public static string SPDDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SimplePackingDesktop");
-        public static string CurrentProjectDir => Path.Combine(SPDDir, "CurrentProject");
+        public static string CurrentProjectDir => Path.Combine(SPDDir, SimplePacking.Model.Common.Constants.SPDCurrentProjectDir);
         public static string PackingListTemplatesDir => Path.Combine(SPDDir, "PackingListTemplates");
 
         /// <summary>
@@ -120,8 +120,8 @@ namespace SimplePackingDesktop
 
             var report = Path.Combine(treePath, "Шаблон упаковочного листа на ящик.repx");
             if( !File.Exists(report) )
-                using( var r1 = new BoxReport() )
-                    r1.SaveLayout(report);
+                using( var boxReport = new BoxReport() )
+                    boxReport.SaveLayout(report);
 
             //Паллета
             treePath = Path.Combine(PackingListTemplatesDir, "Pallete");
@@ -134,18 +134,18 @@ namespace SimplePackingDesktop
 
             report = Path.Combine(treePath, "Шаблон упаковочного листа на паллету (1).repx");
             if( !File.Exists(report) )
-                using( var r2 = new PalletReport() )
-                    r2.SaveLayout(report);
+                using( var palletReport = new PalletReport() )
+                    palletReport.SaveLayout(report);
 
             report = Path.Combine(treePath, "Шаблон упаковочного листа на паллету (2).repx");
             if( !File.Exists(report) )
-                using( var r2 = new PalletReport1() )
-                    r2.SaveLayout(report);
+                using( var palletReport = new PalletReport1() )
+                    palletReport.SaveLayout(report);
 
             report = Path.Combine(treePath, "Шаблон упаковочного листа на паллету (3).repx");
             if( !File.Exists(report) )
-                using( var r2 = new PalletReport2() )
-                    r2.SaveLayout(report);
+                using( var palletReport = new PalletReport2() )
+                    palletReport.SaveLayout(report);
         }
     }
 

@@ -78,7 +78,7 @@ namespace SimplePacking.Presenter.Editor.ProductionTasks
             // A stored tolerance of zero or less is shown as the default of 3 percent.
             _view.WeightTolerancePercent = _productionTask.WeightTolerancePercent > 0
                 ? _productionTask.WeightTolerancePercent
-                : 3m;
+                : ProductionTaskCompletionEvaluator.DefaultWeightTolerancePercent;
             _view.SetItems(ProductionTaskLookupHelper.CollectItems(_currentProjectService, existingLines));
             _view.SetTitle(Resource.ProductionTasks_Title_Edit);
             _view.SetCreateButtonText(Resource.ProductionTasks_Button_Save);

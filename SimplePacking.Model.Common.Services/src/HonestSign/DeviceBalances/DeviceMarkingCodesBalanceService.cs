@@ -78,7 +78,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DeviceBalances
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Couldn't build device marking codes balance");
+                _logger.LogError(ex, "Couldn't build device marking codes balance");
                 return Result.Fail(ex.Message);
             }
         }
@@ -200,7 +200,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DeviceBalances
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Couldn't upsert device marking codes remaining snapshots");
+                _logger.LogError(ex, "Couldn't upsert device marking codes remaining snapshots");
                 return Result.Fail(ex.Message);
             }
         }
@@ -254,7 +254,7 @@ namespace SimplePacking.Model.Common.Services.HonestSign.DeviceBalances
             }
             catch (Exception ex)
             {
-                LoggerExtensions.LogError(_logger, ex, "Couldn't save device GTIN watch settings");
+                _logger.LogError(ex, "Couldn't save device GTIN watch settings");
                 return Result.Fail(ex.Message);
             }
         }
