@@ -17,7 +17,7 @@ namespace SimplePacking.Model.OperatorWorkplace.Services.Packing
 
     public static class PackingModeExtensions
     {
-        public static AggregationPackingMode ToAggregationMode(this PackingMode mode) => (AggregationPackingMode)(byte)mode;
+        public static AggregationPackingMode ToAggregationMode(this PackingMode mode) => (AggregationPackingMode)mode;
     }
 
     /// <summary>
